@@ -1,0 +1,8 @@
+namespace LorsaLio.LocalMoney.Features.MultiLanguage
+{
+    public class Language
+    {
+        public string Code { get; set; }
+        public string NativeName { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace LorsaLio.LocalMoney.Features.MultiLanguage
+{
+    public class LanguageResources
+    {
+        public string NativeName { get; set; }
+        public Dictionary<string, string> KeyValues { get; set; }
+    }
+}
