@@ -12,14 +12,8 @@ namespace AspNetCoreGeneratedDocument
     using global::Microsoft.AspNetCore.Mvc.ViewFeatures;
     using global::Microsoft.AspNetCore.Mvc.Razor;
     using global::LorsaLio.LocalMoney;
-    using global::LorsaLio.LocalMoney.Features.Documents;
     using global::LorsaLio.LocalMoney.Features.MultiLanguage;
-    using global::LorsaLio.LocalMoney.Features.Sum;
-    using global::LorsaLio.LocalMoney.JavaScript;
-    using global::LorsaLio.LocalMoney.Settings;
-    using global::LorsaLio.LocalMoney.Styling;
     using global::LorsaLio.LocalMoney.ViewModels;
-    using global::LorsaLio.LocalMoney.Views.Shared;
     using global::Microsoft.AspNetCore.Mvc.TagHelpers;
     #nullable restore
     [global::Microsoft.AspNetCore.Razor.Hosting.RazorCompiledItemMetadataAttribute("Identifier", "/Views/Settings/Index.cshtml")]

@@ -64,7 +64,7 @@ public class AccountsController : Controller
             _userSettingsService.Save();
         }
 
-        _statusService.AddMessage(MessageType.Success, _multiLanguageService.GetValue(added ? "accounts/created" : "accounts/saved"), secondsInFuture: 2, duration: 5);
+        _statusService.AddMessage(MessageType.Success, _multiLanguageService.GetValue(added ? "accounts/created" : "accounts/saved"), minShowDurationSeconds: 2, maxShowDurationSeconds: 5);
         _statusService.RefreshArea(Area.Transactions);
         // NotifyChanged comes after the message and refresh so listeners see both.
         _statusService.NotifyChanged();
@@ -117,7 +117,7 @@ public class AccountsController : Controller
                 _userSettingsService.Save();
             }
 
-            _statusService.AddMessage(MessageType.Success, _multiLanguageService.GetValue("accounts/deleted"), secondsInFuture: 2, duration: 5);
+            _statusService.AddMessage(MessageType.Success, _multiLanguageService.GetValue("accounts/deleted"), minShowDurationSeconds: 2, maxShowDurationSeconds: 5);
             _statusService.RefreshArea(Area.Transactions);
             _statusService.NotifyChanged();
         }
@@ -139,7 +139,7 @@ public class AccountsController : Controller
         {
             model.Error = _multiLanguageService.GetValue(errorKey);
             model.InvalidField = field;
-            _statusService.AddMessage(MessageType.Error, model.Error, secondsInFuture: 2, duration: 5);
+            _statusService.AddMessage(MessageType.Error, model.Error, minShowDurationSeconds: 2, maxShowDurationSeconds: 5);
         }
 
         return PartialView("Edit", model);

@@ -1,71 +1,67 @@
 using System.Drawing;
-using System.Reflection;
 using System.Text;
 using LorsaLio.LocalMoney.Features.Misc;
 using LorsaLio.LocalMoney.Features.Themes;
 using Microsoft.AspNetCore.Mvc;
 
-namespace LorsaLio.LocalMoney.Controllers;
-
-public class CssController : Controller
+namespace LorsaLio.LocalMoney.Controllers
 {
-    private readonly IThemesService _themesService;
-
-    public CssController(IThemesService themesService)
+    public class CssController : Controller
     {
-        _themesService = themesService;
-    }
+        private readonly IThemesService _themesService;
 
-    public IActionResult Theme()
-    {
-        var css = new StringBuilder();
-
-        // Theme files are joined in list order. Each is followed by a newline so a file without a
-        // trailing one does not run into the next.
-        foreach (var path in _themesService.ThemeCssFilePaths)
+        public CssController(IThemesService themesService)
         {
-            using var streamReader = new StreamReader(path);
-            css.Append(streamReader.ReadToEnd()).Append('\n');
+            _themesService = themesService;
         }
 
-        // The "OS" theme replaces the placeholders with the current system colors.
-        if (_themesService.CurrentTheme.Code.Equals("os", StringComparison.OrdinalIgnoreCase))
+        // GET: Css/Theme
+        public IActionResult Theme()
         {
-            // Each Color property of SystemColors fills the placeholder of the same name, e.g.
-            // ButtonFace fills "[ButtonFace]". The named placeholders below are derived colours.
-            foreach (var systemColor in typeof(SystemColors).GetProperties()
-                         .Where(propertyInfo => propertyInfo.PropertyType == typeof(Color)))
-                css.Replace($"[{systemColor.Name}]",
-                    ((Color)systemColor.GetValue(null)).ToHexWeb());
+            // Loads the theme stylesheet; bracketed placeholders are filled in only for the
+            // operating-system theme, and other themes are served unchanged.
+            StringBuilder sb;
+            using (var sr = new StreamReader(_themesService.ThemeCssFilePath))
+            {
+                sb = new StringBuilder(sr.ReadToEnd());
+            }
 
-            // The positive and negative factors give a lighter and a darker shade of the same
-            // border colour.
-            css.Replace("[mainNavBorderLight]",
-                SystemColors.ActiveBorder.ChangeColorBrightness(0.1).ToHexWeb());
-            css.Replace("[mainNavBorderDark]",
-                SystemColors.ActiveBorder.ChangeColorBrightness(-0.1).ToHexWeb());
+            if (_themesService.CurrentTheme.Code.Equals("os", StringComparison.OrdinalIgnoreCase))
+            {
+                var properties = from p in typeof(SystemColors).GetProperties()
+                                 where p.PropertyType == typeof(Color)
+                                 select p;
 
-            css.Replace("[mainNavColor]", SystemColors.MenuText.ToHexWeb());
-            // A button face with brightness below 0.5 gets white text, otherwise black.
-            css.Replace("[aboutLockupColor]",
-                SystemColors.ButtonFace.GetBrightness() < 0.5 ? "white" : "black");
+                // Each Color property of SystemColors fills the placeholder of the same name, so
+                // "[Window]" becomes the window colour in web hex form.
+                foreach (var property in properties)
+                {
+                    sb.Replace("[" + property.Name + "]", ((Color)property.GetValue(null, null)).ToHexWeb());
+                }
 
-            css.Replace("[tableHeaderBorderLight]",
-                SystemColors.ButtonFace.ChangeColorBrightness(0.1).ToHexWeb());
-            css.Replace("[tableHeaderBorderDark]",
-                SystemColors.ButtonFace.ChangeColorBrightness(-0.1).ToHexWeb());
+                // Border shades are made 10% lighter and darker than the system border, which
+                // gives a bevel that follows the system colours.
+                sb.Replace("[mainNavBorderLight]", SystemColors.ActiveBorder.ChangeColorBrightness(0.1).ToHexWeb());
+                sb.Replace("[mainNavBorderDark]", SystemColors.ActiveBorder.ChangeColorBrightness(-0.1).ToHexWeb());
+                sb.Replace("[mainNavColor]", SystemColors.MenuText.ToHexWeb());
+                // The lockup is drawn white on dark button faces (brightness below 0.5) and black
+                // on light ones, so it stays readable.
+                sb.Replace("[aboutLockupColor]", SystemColors.ButtonFace.GetBrightness() < 0.5 ? "white" : "black");
 
-            css.Replace("[tableRowEvenBackground]",
-                SystemColors.ButtonFace.ChangeColorBrightness(0.2).ToHexWeb());
-            // The highlight is applied at 20% opacity, e.g. a highlight of 51,153,255 gives
-            // rgba(51,153,255,0.2).
-            css.Replace("[tableRowCurrentBackground]",
-                $"rgba({SystemColors.Highlight.R},{SystemColors.Highlight.G},{SystemColors.Highlight.B},0.2)");
+                sb.Replace("[tableHeaderBorderLight]", SystemColors.ButtonFace.ChangeColorBrightness(0.1).ToHexWeb());
+                sb.Replace("[tableHeaderBorderDark]", SystemColors.ButtonFace.ChangeColorBrightness(-0.1).ToHexWeb());
+                sb.Replace("[tableRowEvenBackground]", SystemColors.ButtonFace.ChangeColorBrightness(0.2).ToHexWeb());
+                // The alpha values keep the page visible underneath: 0.2 for a faint highlight on
+                // the current row, 0.9 for a loader that almost covers the page.
+                sb.Replace(
+                    "[tableRowCurrentBackground]",
+                    $"rgba({SystemColors.Highlight.R},{SystemColors.Highlight.G},{SystemColors.Highlight.B},0.2)");
+                sb.Replace(
+                    "[loaderBackground]",
+                    $"rgba({SystemColors.Window.R},{SystemColors.Window.G},{SystemColors.Window.B},0.9)");
+            }
 
-            css.Replace("[loaderBackground]",
-                $"rgba({SystemColors.Window.R},{SystemColors.Window.G},{SystemColors.Window.B},0.9)");
+            return Content(sb.ToString(), "text/css");
         }
-
-        return Content(css.ToString(), "text/css");
     }
 }

@@ -277,7 +277,7 @@ public class DocumentsController : Controller
         {
             // The popup stays open with a warning while the other instance's window is brought
             // forward.
-            DocumentInstance.TryActivate(ex.Path);
+            DocumentInstance.TryActivate(ex.Path, null);
             return PartialView(CreatePasswordViewModel(form.PopupID, form.Mode, form.Path, form.SourcePath, _multiLanguageService.GetValue("documents/openElsewhere", Path.GetFileName(ex.Path))));
         }
         catch (AccountsFilePasswordException ex)
@@ -385,7 +385,7 @@ public class DocumentsController : Controller
         {
             // A missing file is checked before anything else so a stale recent path gives a clear
             // message instead of an exception.
-            if (string.IsNullOrWhiteSpace(path) || !File.Exists(path))
+            if (string.IsNullOrWhiteSpace(path) || !System.IO.File.Exists(path))
             {
                 _statusService.AddMessage(MessageType.Error, _multiLanguageService.GetValue("documents/missingFile"));
                 _statusService.RefreshArea(Area.MainNav);
@@ -442,7 +442,7 @@ public class DocumentsController : Controller
     // here.
     private IActionResult OpenElsewhere(string path)
     {
-        DocumentInstance.TryActivate(path);
+        DocumentInstance.TryActivate(path, null);
         _statusService.AddMessage(MessageType.Warning, _multiLanguageService.GetValue("documents/openElsewhere", Path.GetFileName(path)));
         return Ok(_statusService.GetStatusViewModel());
     }

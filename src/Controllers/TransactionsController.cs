@@ -439,7 +439,7 @@ namespace LorsaLio.LocalMoney.Controllers
             // The inserted row takes the anchor's date so it sorts next to the anchor.
             var model = TransactionRegisterRow.Inserted(anchor.Date, anchor.ID);
             ApplyRequiredFlags(model, null);
-            RegisterRowHelper.FillLookups(model, _dataService, _multiLanguageService);
+            RegisterRowHelper.FillLookups(model, _dataService, _multiLanguageService, null);
             return PartialView("EditRow", model);
         }
 

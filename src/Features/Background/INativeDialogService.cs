@@ -8,12 +8,12 @@ public interface INativeDialogService
     /// <summary>
     /// Shows a native open file dialog.
     /// </summary>
-    string? ShowOpenFile(string title, string? defaultPath, (string Name, string[] Patterns)[] filters);
+    string? ShowOpenFile(string title, string? defaultPath, (string Name, string[] Extensions)[] filters);
 
     /// <summary>
     /// Shows a native SaveAs dialog.
     /// </summary>
-    string? ShowSaveFile(string title, string? defaultPath, (string Name, string[] Patterns)[] filters);
+    string? ShowSaveFile(string title, string? defaultPath, (string Name, string[] Extensions)[] filters);
 
     /// <summary>
     /// Shows a native three-button confirmation dialog.

@@ -462,7 +462,7 @@ namespace LorsaLio.LocalMoney.Features.Data
             };
             errorKey = null;
 
-            if (row.SourceKind == ImportRuleSourceKind.Memo)
+            if (row.SourceKind == ImportRuleSourceKind.Purpose)
             {
                 // Search text is trimmed; text that is empty after trimming yields a missing
                 // search text error.
@@ -671,7 +671,7 @@ namespace LorsaLio.LocalMoney.Features.Data
             errorKey = null;
             field = null;
 
-            if (edit.SourceKind == ImportRuleSourceKind.Memo)
+            if (edit.SourceKind == ImportRuleSourceKind.Purpose)
             {
                 resolved.SearchText = NullIfEmpty(edit.SearchText)?.Trim();
                 if (resolved.SearchText == null)
@@ -836,7 +836,7 @@ namespace LorsaLio.LocalMoney.Features.Data
         /// <summary>Test whether a rule source row matches the import fields.</summary>
         private bool ImportRuleSourceMatchesUnlocked(ImportRule rule, ImportRuleFields fields)
         {
-            if (rule.SourceKind == ImportRuleSourceKind.Memo)
+            if (rule.SourceKind == ImportRuleSourceKind.Purpose)
             {
                 var needle = NullIfEmpty(rule.SearchText);
                 if (needle == null)

@@ -84,7 +84,7 @@ public class FinanceStore : IFinanceStore
                     // Signals that a password is needed at all, as distinct from the
                     // wrong-password case raised below.
                     if (password == null)
-                        throw new AccountsFilePasswordException( passwordRequired: true );
+                        throw new AccountsFilePasswordException( isRequired: true );
                     zip.Password = password;
                 }
 
@@ -103,7 +103,7 @@ public class FinanceStore : IFinanceStore
                 }
                 catch (Exception exception) when (IsPasswordFailure( exception, entry ))
                 {
-                    throw new AccountsFilePasswordException( passwordRequired: false );
+                    throw new AccountsFilePasswordException( isRequired: false );
                 }
             }
             catch (AccountsFilePasswordException)

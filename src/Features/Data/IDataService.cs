@@ -232,6 +232,12 @@ public interface IDataService
     bool TrySaveCategory(CategoryEdit edit, out Category? saved, out string? errorKey, out string? field);
 
     /// <summary>
+    /// Creates the main or sub-category a register entry typed, as expenditure or revenue, under the
+    /// rules of TrySaveCategory. canonicalName is the saved name on success.
+    /// </summary>
+    bool TryCreateRegisterCategory(string? name, string? parentName, bool isRevenue, out string? canonicalName, out string? errorKey);
+
+    /// <summary>
     /// Moves a category under another parent. Returns false with
     /// <paramref name="errorKey"/> when it cannot be moved.
     /// </summary>

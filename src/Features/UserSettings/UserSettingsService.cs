@@ -1,0 +1,60 @@
+using System.Text.Json;
+
+namespace LorsaLio.LocalMoney.Features.UserSettings;
+
+/// <summary>
+/// Loads the user settings at start and saves them as JSON in the user's settings folder.
+/// </summary>
+public class UserSettingsService : IUserSettingsService
+{
+    private readonly object _lock = new();
+
+    /// <summary>
+    /// The settings file in the user's settings folder.
+    /// </summary>
+    public static string SettingsFilePath =>
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "LocalMoney", "usersettings.json");
+
+    public UserSettings UserSettings { get; private set; } = new();
+
+    public UserSettingsService()
+    {
+        Load();
+    }
+
+    /// <summary>
+    /// The folder the file dialogs start in: the user's documents folder, else the home folder.
+    /// </summary>
+    public static string GetUserFolder()
+    {
+        var documents = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+        return !string.IsNullOrEmpty(documents) && Directory.Exists(documents)
+            ? documents
+            : Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+    }
+
+    public void Load()
+    {
+        lock (_lock)
+        {
+            try
+            {
+                if (File.Exists(SettingsFilePath))
+                    UserSettings = JsonSerializer.Deserialize<UserSettings>(File.ReadAllText(SettingsFilePath)) ?? new();
+            }
+            catch (Exception e) when (e is JsonException or IOException)
+            {
+                UserSettings = new();
+            }
+        }
+    }
+
+    public void Save()
+    {
+        lock (_lock)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFilePath)!);
+            File.WriteAllText(SettingsFilePath, JsonSerializer.Serialize(UserSettings, new JsonSerializerOptions { WriteIndented = true }));
+        }
+    }
+}
