@@ -5,10 +5,24 @@ using Microsoft.Extensions.Logging;
 
 namespace LorsaLio.LocalMoney.Features.Background;
 
+/// <summary>
+/// Bounds the host's graceful stop, and ends the process once the host has shut down even when a
+/// foreground thread would keep it alive.
+/// </summary>
 public static class ExitGuard
 {
-    public static TimeSpan ShutdownTimeout => throw new NotImplementedException();
-    public static void Start() => throw new NotImplementedException();
+    public static TimeSpan ShutdownTimeout { get; } = TimeSpan.FromSeconds(5);
+
+    public static void Start()
+    {
+        var thread = new Thread(() =>
+        {
+            Thread.Sleep(ShutdownTimeout);
+            Environment.Exit(0);
+        })
+        { IsBackground = true };
+        thread.Start();
+    }
 }
 
 public static class MissingWebKitNotice
