@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Reflection;
 using System.Runtime.Versioning;
+using System.Text;
 using LorsaLio.LocalMoney.Features;
 using LorsaLio.LocalMoney.Features.Background;
 using LorsaLio.LocalMoney.Features.Data;
@@ -24,6 +25,7 @@ using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 using Velopack;
 using Task = System.Threading.Tasks.Task;
 using VelopackHost = global::Velopack.VelopackApp;
@@ -37,6 +39,11 @@ public class Program
     /// of a Photino window.
     /// </summary>
     private const string NoPhotinoArgument = "nophotino";
+
+    /// <summary>
+    /// Code pages such as 1252 (Money 97 import) are there before any host is built.
+    /// </summary>
+    static Program() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
     /// <summary>
     /// -1 means no port has been chosen yet. Port replaces it on first read.
@@ -149,6 +156,8 @@ public class Program
             // With Photino the window runs on the main STA thread.
             if (UsePhotinoWindow(args))
                 _host.Services.GetRequiredService<PhotinoAppWindow>().Run();
+            else
+                OpenBrowser(_host.Services);
 
             // Once the host has shut down, ExitGuard takes over the rest of the
             // process exit.
@@ -169,6 +178,25 @@ public class Program
             _host?.Dispose();
         }
 
+    }
+
+    /// <summary>
+    /// Browser mode: logs the tokenised splash URL, so it can also be opened by hand, and opens
+    /// the default browser at it.
+    /// </summary>
+    private static void OpenBrowser(IServiceProvider services)
+    {
+        var logger = services.GetRequiredService<ILogger<Program>>();
+        var url = services.GetRequiredService<LoopbackSession>().GetBrowserSplashUrl(Port);
+        logger.LogInformation("LocalMoney runs at {Url}", url);
+        try
+        {
+            PathHelper.OpenWithDefaultApp(url);
+        }
+        catch (Exception e)
+        {
+            logger.LogWarning("Couldn't open the browser ({Type}: {Message}); open the URL above by hand.", e.GetType().Name, e.Message);
+        }
     }
 
     /// <summary>

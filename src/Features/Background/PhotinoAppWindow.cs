@@ -822,7 +822,8 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
         {
             try
             {
-                IntPtr ownerHandle = _photinoWindow.WindowHandle;
+                // The handle exists only on Windows; the GTK prompt is shown without an owner.
+                IntPtr ownerHandle = OperatingSystem.IsWindows() ? _photinoWindow.WindowHandle : IntPtr.Zero;
 
                 result = NativeBackupPrompt.Show(
                     ownerHandle,
