@@ -21,7 +21,7 @@ public class InstallIdentityService(ILogger<InstallIdentityService> logger) : IH
         get
         {
             if (OperatingSystem.IsWindows())
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify),
                     "LorsaLio", "LocalMoney", "install.json");
 
             var stateHome = Environment.GetEnvironmentVariable("XDG_STATE_HOME");

@@ -1,4 +1,5 @@
 using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace LorsaLio.LocalMoney.Features.UserSettings;
 
@@ -8,12 +9,16 @@ namespace LorsaLio.LocalMoney.Features.UserSettings;
 public class UserSettingsService : IUserSettingsService
 {
     private readonly object _lock = new();
+    /// <summary>
+    /// Enums are kept as text (see WindowState), so stored files survive reordered members.
+    /// </summary>
+    private static readonly JsonSerializerOptions JsonOptions = new() { WriteIndented = true, Converters = { new JsonStringEnumConverter() } };
 
     /// <summary>
     /// The settings file in the user's settings folder.
     /// </summary>
     public static string SettingsFilePath =>
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "LocalMoney", "usersettings.json");
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "LocalMoney", "usersettings.json");
 
     public UserSettings UserSettings { get; private set; } = new();
 
@@ -40,7 +45,7 @@ public class UserSettingsService : IUserSettingsService
             try
             {
                 if (File.Exists(SettingsFilePath))
-                    UserSettings = JsonSerializer.Deserialize<UserSettings>(File.ReadAllText(SettingsFilePath)) ?? new();
+                    UserSettings = JsonSerializer.Deserialize<UserSettings>(File.ReadAllText(SettingsFilePath), JsonOptions) ?? new();
             }
             catch (Exception e) when (e is JsonException or IOException)
             {
@@ -54,7 +59,7 @@ public class UserSettingsService : IUserSettingsService
         lock (_lock)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(SettingsFilePath)!);
-            File.WriteAllText(SettingsFilePath, JsonSerializer.Serialize(UserSettings, new JsonSerializerOptions { WriteIndented = true }));
+            File.WriteAllText(SettingsFilePath, JsonSerializer.Serialize(UserSettings, JsonOptions));
         }
     }
 }
