@@ -28,9 +28,8 @@ public class CategoryChoiceViewModel
     public string? Name { get; set; }
     public bool IsSub { get; set; }
 }
-public class ConfirmNewCategoryDialogViewModel
+public class ConfirmNewCategoryDialogViewModel : DialogViewModel
 {
-    public string PopupID { get; set; }
     public string Name { get; set; }
     public string? ParentName { get; set; }
     /// <summary>
