@@ -13,7 +13,7 @@ public class UserSettingsService : IUserSettingsService
     /// The settings file in the user's settings folder.
     /// </summary>
     public static string SettingsFilePath =>
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "LocalMoney", "usersettings.json");
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "LocalMoney", "usersettings.json");
 
     public UserSettings UserSettings { get; private set; } = new();
 
