@@ -276,11 +276,12 @@ public static class Recurrence
         // The small epsilon keeps values like 2.9999999 from flooring to 2.
         var wholeMonths = (int) Math.Floor( months + 1e-9 );
         var fraction = months - wholeMonths;
-        var anchored = ToAnchorDay( date.AddMonths( wholeMonths ), anchorDay );
         if (Math.Abs( fraction ) < 0.001)
-            return anchored;
+            return ToAnchorDay( date.AddMonths( wholeMonths ), anchorDay );
+        // The anchor day is not applied to half-month steps: it would pull the 5th back to the
+        // 20th, skipping every second date (or ending a series that starts on the 1st).
         if (Math.Abs( fraction - 0.5 ) < 0.001)
-            return AddSemimonthly( anchored );
+            return AddSemimonthly( date.AddMonths( wholeMonths ) );
 
         // Other fractions fall back to the average month length in days.
         return date.AddDays( months * 30.436875 );
