@@ -1,5 +1,7 @@
 using System.Net;
+using System.Net.Http.Json;
 using LorsaLio.LocalMoney.Features.Data;
+using LorsaLio.LocalMoney.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using static LorsaLio.LocalMoney.Tests.DocumentTests;
 
@@ -27,5 +29,9 @@ public class SettingsTests
         Assert.True(data.DocumentSettings.RecipientRequired);
         Assert.False(data.DocumentSettings.MainCategoryRequired);
         Assert.Equal(Path.Combine(app.Home, "copies", "Budget-copy.lmoney"), data.DocumentSettings.BackupPath);
+
+        app.Dialogs.Paths.Enqueue(Path.Combine(app.Home, "copies", "Other"));
+        var browsed = await client.PostAsync("/settings/browsebackuppath", Form(("path", "")));
+        Assert.Equal(Path.Combine(app.Home, "copies", "Other.lmoney"), (await browsed.Content.ReadFromJsonAsync<OpenResultData<string>>())!.Value);
     }
 }
