@@ -35,6 +35,8 @@ public class RegisterTests
         var data = await Prepare(app, client);
         await client.PostAsync("/categories/createfromentry", Form(("Name", "Groceries"), ("ParentName", "Food")));
 
+        var unknown = await Enter(client, ("Date", "2026-01-10"), ("Recipient", "Baker"), ("Category", "Food"), ("SubCategory", "Groceries"), ("Payment", "12.50"));
+        Assert.Equal("Recipient", unknown.Headers.GetValues("X-Register-Confirm").Single());
         await Enter(client, ("Date", "2026-01-10"), ("Recipient", "Baker"), ("CreatePayee", "true"), ("Category", "Food"), ("SubCategory", "Groceries"), ("Payment", "12.50"));
         await Enter(client, ("Date", "2026-01-11"), ("CategoryKind", "split"), ("Payment", "20"),
             ("Splits[0].Category", "Food"), ("Splits[0].Amount", "15"), ("Splits[1].Category", "Food"), ("Splits[1].SubCategory", "Groceries"), ("Splits[1].Amount", "5"));
@@ -109,10 +111,10 @@ public class RegisterTests
     /// <summary>
     /// Opens the new row of the register and saves it; the reply renders the row view, so only the effect counts.
     /// </summary>
-    private static async Task Enter(HttpClient client, params (string Key, string Value)[] fields)
+    private static async Task<HttpResponseMessage> Enter(HttpClient client, params (string Key, string Value)[] fields)
     {
         await client.GetAsync("/transactions/editrow?id=0");
-        await client.PostAsync("/transactions/save", Form([("ID", "0"), .. fields]));
+        return await client.PostAsync("/transactions/save", Form([("ID", "0"), .. fields]));
     }
 
     private static List<Features.Data.Entities.Transaction> Register(IDataService data, string account) =>
