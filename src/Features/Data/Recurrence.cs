@@ -278,10 +278,8 @@ public static class Recurrence
         var fraction = months - wholeMonths;
         if (Math.Abs( fraction ) < 0.001)
             return ToAnchorDay( date.AddMonths( wholeMonths ), anchorDay );
-        // The anchor day is not applied to half-month steps: it would pull the 5th back to the
-        // 20th, skipping every second date (or ending a series that starts on the 1st).
         if (Math.Abs( fraction - 0.5 ) < 0.001)
-            return AddSemimonthly( date.AddMonths( wholeMonths ) );
+            return AddSemimonthly( date.AddMonths( wholeMonths ), anchorDay );
 
         // Other fractions fall back to the average month length in days.
         return date.AddDays( months * 30.436875 );
@@ -297,24 +295,20 @@ public static class Recurrence
         return new DateTime( date.Year, date.Month, day );
     }
 
-    private static DateTime AddSemimonthly( DateTime date )
+    /// <summary>
+    /// Twice a month: on the anchor day and 15 days apart from it, e.g. the 5th and 20th, or the
+    /// 15th and 30th (the month's last day in February).
+    /// </summary>
+    private static DateTime AddSemimonthly( DateTime date, int? anchorDay )
     {
-        // Days 1-14 move 15 days ahead in the same month, e.g. the 10th goes to the 25th.
-        if (date.Day < 15)
-        {
-            var sameMonthDay = Math.Min( date.Day + 15, DateTime.DaysInMonth( date.Year, date.Month ) );
-            if (sameMonthDay > date.Day)
-                return new DateTime( date.Year, date.Month, sameMonthDay );
-        }
-
+        var anchor = anchorDay is > 0 ? Math.Min( anchorDay.Value, 31 ) : date.Day;
+        var low = anchor > 15 ? anchor - 15 : anchor;
+        var high = Math.Min( low + 15, DateTime.DaysInMonth( date.Year, date.Month ) );
+        if (date.Day < low)
+            return new DateTime( date.Year, date.Month, low );
+        if (date.Day < high)
+            return new DateTime( date.Year, date.Month, high );
         var next = date.AddMonths( 1 );
-        // Later days wrap into next month 15 days back, e.g. the 20th becomes the 5th; the 15th
-        // itself lands on the 15th.
-        var day = date.Day <= 15
-            ? Math.Min( date.Day, DateTime.DaysInMonth( next.Year, next.Month ) )
-            : Math.Min( date.Day - 15, DateTime.DaysInMonth( next.Year, next.Month ) );
-        if (day < 1)
-            day = 1;
-        return new DateTime( next.Year, next.Month, day );
+        return new DateTime( next.Year, next.Month, low );
     }
 }
