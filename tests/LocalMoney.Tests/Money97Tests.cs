@@ -43,6 +43,7 @@ public class Money97Tests
 
         Assert.Equal(["Acme Corp", "City Apartments Ltd", "City Power & Light", "FreshMart"], data.GetPayees().Select(p => p.FullName).Order());
         Assert.Equal("Food : Groceries", data.GetCategoryName(23));
+        Assert.Contains(data.GetCategoryListRows(), row => row.ID == 11 && row.IsSub && row.IsRevenue && row.ParentCategoryID == 10);
         Assert.Equal("Rent January", data.GetTransaction(101).Purpose);
         var split = data.GetTransaction(103).Splits!;
         Assert.Equal([(104, 23, -85m, "Food"), (105, 28, -35m, "Cleaning supplies")], split.Select(s => (s.ID, s.CategoryID, s.Amount, s.Purpose)));
