@@ -78,6 +78,15 @@ public class StatusController : Controller
     }
 
     /// <summary>
+    /// The status bar's close control: drops the message on display.
+    /// </summary>
+    public IActionResult Dismiss()
+    {
+        _statusService.DismissMessage();
+        return Ok(_statusService.GetStatusViewModel());
+    }
+
+    /// <summary>
     /// Returns 503 until the window content is ready, so the caller can retry.
     /// </summary>
     public IActionResult Startup()

@@ -69,6 +69,11 @@ public interface IStatusService
     void RefreshArea(Area area);
 
     /// <summary>
+    /// Drops the message shown now, so the next queued one (or none) shows.
+    /// </summary>
+    void DismissMessage();
+
+    /// <summary>
     /// Wakes the waiters of WaitForChangeAsync.
     /// </summary>
     void NotifyChanged();

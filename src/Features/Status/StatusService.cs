@@ -100,6 +100,17 @@ namespace LorsaLio.LocalMoney.Features.Status
             NotifyChanged();
         }
 
+        public void DismissMessage()
+        {
+            lock (_statusLock)
+            {
+                // Only the head message is the one on display.
+                if (_messages.Count > 0 && _messages[0].StartDisplay != DateTime.MinValue)
+                    _messages.RemoveAt(0);
+            }
+            NotifyChanged();
+        }
+
         public void NotifyChanged()
         {
             TaskCompletionSource<bool>[] waitersToNotify;
