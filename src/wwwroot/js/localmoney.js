@@ -39,14 +39,13 @@
         });
     };
 
-    /** GETs url and puts the HTML into the container (default #content). Resolves false on failure. */
+    /** GETs url and puts the HTML into the container (default #content); a failed request empties it. Resolves response.ok. */
     lm.load = function (url, container) {
         container = container || document.getElementById('content');
         return lm.request(url).then(function (response) {
             return response.text().then(function (html) {
-                if (!response.ok) return false;
-                lm.setHtml(container, html);
-                return true;
+                lm.setHtml(container, response.ok ? html : '');
+                return response.ok;
             });
         });
     };
