@@ -192,7 +192,8 @@
         var titled = entry.body.querySelector('[data-popup-title]');
         entry.element.querySelector('.popup__title').textContent = titled ? titled.getAttribute('data-popup-title') : '';
         var focusHolder = entry.body.querySelector('[data-initial-focus]');
-        var focus = focusHolder && entry.body.querySelector(focusHolder.getAttribute('data-initial-focus'));
+        var focus = entry.body.querySelector('.input--invalid')
+            || focusHolder && entry.body.querySelector(focusHolder.getAttribute('data-initial-focus'));
         (focus || entry.body.querySelector('input:not([type=hidden]), select, textarea, button')
             || entry.element).focus();
     }
@@ -245,6 +246,13 @@
         var popupId = popupIdOf(form);
         return lm.request(form.getAttribute('action') || location.pathname, data).then(function (response) {
             return lm.handleReply(response, popupId, popupId ? null : form.parentElement);
+        }).then(function (reply) {
+            // A form sent back with an error still holds the unsaved input.
+            var element = popupId ? lm.popup.get(popupId) : form.parentElement;
+            if (reply.html && element && element.querySelector('.dialogForm__error, .input--invalid')) {
+                lm.form.markDirty(element.querySelector('form'));
+            }
+            return reply;
         });
     };
 
