@@ -304,6 +304,10 @@
     document.addEventListener('change', onEdit);
 
     // ---- Action attributes, cancel, links, Escape ---------------------------------------------
+    // data-post="/url" POSTs and hands the reply to handleReply; data-get does the same by GET;
+    // data-popup="/url" opens a popup; data-load="/url" loads HTML into #content (or data-target).
+    // Outside a popup, a dirty form in #content is confirmed first. External links go through
+    // /help/openwebsite; .button--cancel in a popup cancels it (with the dirty check).
 
     document.addEventListener('click', function (event) {
         var target = event.target;
@@ -319,7 +323,7 @@
             lm.popup.cancel(popupIdOf(cancel));
             return;
         }
-        var action = target.closest('[data-post], [data-popup], [data-load]');
+        var action = target.closest('[data-post], [data-get], [data-popup], [data-load]');
         if (!action || action.disabled) return;
         event.preventDefault();
         var popupId = popupIdOf(action);
@@ -332,7 +336,7 @@
             } else if (action.dataset.load) {
                 lm.load(action.dataset.load, action.dataset.target ? document.querySelector(action.dataset.target) : content);
             } else {
-                lm.request(action.dataset.post, {}).then(function (response) {
+                lm.request(action.dataset.post || action.dataset.get, action.dataset.post ? {} : null).then(function (response) {
                     return lm.handleReply(response, null);
                 });
             }
