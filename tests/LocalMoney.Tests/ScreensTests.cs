@@ -24,6 +24,7 @@ public sealed class ScreensTests : IDisposable
         _data.CreateNew(Path.Combine(_app.Home, "screens.lmoney"));
         _data.TrySaveAccount(new AccountEdit { Name = "Giro" }, out var account, out _, out _);
         _accountID = account!.ID;
+        _data.TrySaveCategory(new CategoryEdit { Name = "Living" }, out _, out _, out _);
     }
 
     public void Dispose() => _app.Dispose();
@@ -38,7 +39,7 @@ public sealed class ScreensTests : IDisposable
     }
 
     // A posted transaction today, entered from a monthly payment as the Payments view does.
-    private void AddTransaction(string recipient, string category, string subCategory = null)
+    private void AddTransaction(string recipient, string category, string? subCategory = null)
     {
         Assert.True(_data.TryCreateRecurringTransaction(new RecurringTransactionEdit
         {
@@ -58,7 +59,7 @@ public sealed class ScreensTests : IDisposable
         (string, string)[] Payment(int id, string frequency, string createPayee, string amount) =>
         [
             ("ID", id.ToString()), ("AccountID", _accountID.ToString()), ("RecurrenceCode", frequency), ("Date", _today),
-            ("Recipient", "Landlord"), ("CreatePayee", createPayee), ("Purpose", "Rent"), ("Payment", amount), ("Button", "saveAndClose")
+            ("Recipient", "Landlord"), ("CreatePayee", createPayee), ("Category", "Living"), ("Purpose", "Rent"), ("Payment", amount), ("Button", "saveAndClose")
         ];
 
         Assert.Contains("dialogForm__error", await (await Post("/payments/edit", Payment(0, "", "true", "500"))).Content.ReadAsStringAsync());
@@ -92,7 +93,7 @@ public sealed class ScreensTests : IDisposable
         Assert.Contains("fa-eye-slash", row);
         Assert.Equal("Baker", _data.GetPayee(bakery).Alias);
 
-        AddTransaction("Bakery", null);
+        AddTransaction("Bakery", "Living");
         var uses = _data.CountPayeeUsages(bakery);
         await Post("/recipients/delete", ("ID", bakery.ToString()), ("MoveToPayeeID", market.ToString()));
         Assert.Null(_data.GetPayee(bakery));
