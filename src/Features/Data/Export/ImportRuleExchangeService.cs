@@ -55,7 +55,7 @@ public class ImportRuleExchangeService : IImportRuleExchangeService
 
     /// <summary>
     /// Reads the rules and replaces the document's rules with them, all or nothing. A file that is no workbook or
-    /// lacks a column reports importRules/importInvalid.
+    /// lacks a column fails without an error key, which the caller reports as importRules/importFailed.
     /// </summary>
     public ImportRuleExchangeResult Import(ImportRuleExchangeFormat format, string path)
     {
@@ -66,13 +66,13 @@ public class ImportRuleExchangeService : IImportRuleExchangeService
         }
         catch (Exception exception) when (exception is InvalidDataException or XmlException)
         {
-            return new ImportRuleExchangeResult { ErrorKey = "importRules/importInvalid" };
+            return new ImportRuleExchangeResult();
         }
 
         var header = rows.Count > 0 ? rows[0].Select(text => text.Trim()).ToList() : [];
         var index = Columns.ToDictionary(name => name, name => header.FindIndex(text => text.Equals(name, StringComparison.OrdinalIgnoreCase)));
         if (index.Values.Any(column => column < 0))
-            return new ImportRuleExchangeResult { ErrorKey = "importRules/importInvalid" };
+            return new ImportRuleExchangeResult();
 
         var transfers = new List<ImportRuleTransfer>();
         for (var i = 1; i < rows.Count; i++)

@@ -7,8 +7,9 @@ namespace LorsaLio.LocalMoney.Features.Data.Export;
 /// </summary>
 public class TransactionExportService : ITransactionExportService
 {
+    /// <summary>The register's column heads.</summary>
     private static readonly string[] Headers =
-        ["fields/date", "fields/recipient", "fields/category", "fields/purpose", "fields/payment", "fields/deposit", "fields/balance"];
+        ["transactions/date", "fields/recipient", "fields/category", "fields/purpose", "transactions/payment", "transactions/deposit", "transactions/balance"];
 
     private readonly IDataService _dataService;
     private readonly IMultiLanguageService _multiLanguageService;
