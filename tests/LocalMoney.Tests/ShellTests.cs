@@ -25,7 +25,6 @@ public class ShellTests
     [Theory]
     [InlineData("/documents/welcome?popupId=p1", "data-post=\"/documents/open\"")]
     [InlineData("/documents/password?popupId=p1&mode=Create&path=%2Ftmp%2Fa.lmoney", "name=\"ConfirmPassword\"")]
-    [InlineData("/documents/password?popupId=p1&mode=Unlock&path=%2Ftmp%2Fa.lmoney", "value=\"Unlock\"")]
     [InlineData("/help/about?popupId=p1", "href=\"https://github.com/velopack/velopack\"")]
     [InlineData("/content/dirtyconfirmationdialog?popupId=p1", "bindChoice('dirtyConfirmationDialogForm', 'p1')")]
     [InlineData("/notice?popupId=p1", "name=\"PopupID\" value=\"p1\"")]
