@@ -13,6 +13,7 @@
     var lastHasDocument = null;
     var noticeOpen = false;
     var welcomeId = null;
+    var lastModel = null;
 
     // ---- Requests ----------------------------------------------------------------------------
 
@@ -82,8 +83,9 @@
     };
 
     function showStatus(model) {
+        lastModel = model;
         var bar = document.getElementById('statusBar');
-        if (!bar) return;
+        if (!bar || !model) return;
         var status = model.status || {};
         var type = status.type ? status.type.toLowerCase() : '';
         bar.className = 'statusBar' + (type ? ' statusBar--' + type : '');
@@ -99,7 +101,10 @@
     lm.refreshArea = function (area) {
         if (area === 1) {
             var body = document.getElementById('body');
-            return lm.load('/layout/body', body).then(function () { loadCurrentView(); });
+            return lm.load('/layout/body', body).then(function () {
+                showStatus(lastModel);
+                loadCurrentView();
+            });
         }
         if (area === 2) return lm.load('/mainnav', document.getElementById('mainNav')).then(markCurrentView);
         if (areaUrls[area]) {
