@@ -1,4 +1,6 @@
 using System.Net;
+using System.Reflection;
+using LorsaLio.LocalMoney.Features.Status;
 using LorsaLio.LocalMoney.Features.Background;
 using LorsaLio.LocalMoney.Features.Misc;
 using Microsoft.AspNetCore.Mvc.Testing;
@@ -36,6 +38,9 @@ public class AppFactory : WebApplicationFactory<Program>
 
     protected override IHost CreateHost(IHostBuilder builder)
     {
+        // The status lists are static, shared by every host of the process: each test starts with none.
+        foreach (var name in new[] { "_messages", "_progresses" })
+            ((System.Collections.IList)typeof(StatusService).GetField(name, BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!).Clear();
         var host = base.CreateHost(builder);
         host.Services.GetRequiredService<PhotinoAppWindow>().MarkContentReady();
         return host;

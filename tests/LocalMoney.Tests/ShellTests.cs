@@ -53,7 +53,7 @@ public class ShellTests
     {
         using var app = new AppFactory();
         var client = app.CreateGatedClient();
-        app.Services.GetRequiredService<IStatusService>().AddMessage(MessageType.Information, "shell test message");
+        app.Services.GetRequiredService<IStatusService>().AddMessage(MessageType.Success, "shell test message");
         Assert.Contains("shell test message", await client.GetStringAsync("/status"));
 
         var reply = await client.GetStringAsync("/status/dismiss");
