@@ -61,19 +61,16 @@ public class NoticeTests
         using var app = new AppFactory();
         var client = app.CreateGatedClient();
 
-        Assert.False(AppUpdateService.CanCheck());
-        var status = await client.GetStringAsync("/settings/checkforupdates");
-        Assert.False(app.Services.GetRequiredService<AppUpdateService>().IsRunning);
+        // The status is shared by the whole process: first dismiss the messages other tests left.
+        for (var i = 0; i < 50 && (await client.GetStringAsync("/status/dismiss")).Contains("\"type\":\""); i++) { }
 
-        // The status is shared by the whole process, so messages other tests left are shown first.
-        var said = "\"type\":\"Warning\",\"caption\":" +
-            JsonSerializer.Serialize(app.Services.GetRequiredService<IMultiLanguageService>().GetValue("updates/unavailable"));
-        for (var i = 0; i < 60 && !status.Contains(said); i++)
-        {
-            await Task.Delay(250);
-            status = await client.GetStringAsync("/status");
-        }
-        Assert.Contains(said, status);
+        var status = await client.GetStringAsync("/settings/checkforupdates");
+
+        Assert.False(AppUpdateService.CanCheck());
+        Assert.False(app.Services.GetRequiredService<AppUpdateService>().IsRunning);
+        Assert.Contains("\"type\":\"Warning\",\"caption\":" +
+            JsonSerializer.Serialize(app.Services.GetRequiredService<IMultiLanguageService>().GetValue("updates/unavailable")), status);
+        await client.GetAsync("/status/dismiss");
     }
 
     /// <summary>
