@@ -105,14 +105,16 @@ public class AppUpdateService(
             statusService.AddProgress(progressId, multiLanguageService.GetValue("updates/downloading", version), 0);
             await manager.DownloadUpdatesAsync(update, percent => statusService.UpdateProgress(progressId, percent));
             statusService.RemoveProgress(progressId);
-            // Velopack applies a downloaded update at the next start, so declining only defers it.
             statusService.AddMessage(MessageType.Success, multiLanguageService.GetValue("updates/downloaded", version));
-            if (updatePrompt.AgreeToRestart(multiLanguageService.GetValue("updates/restartTitle"),
-                    multiLanguageService.GetValue("updates/restartMessage", version))
+            var title = multiLanguageService.GetValue("updates/restartTitle");
+            if (updatePrompt.AgreeToRestart(title, multiLanguageService.GetValue("updates/restartMessage", version))
                 && UnsavedChanges.ConfirmLeave(serviceProvider.GetRequiredService<IDataService>(),
                     serviceProvider.GetRequiredService<INativeDialogService>(), multiLanguageService,
                     serviceProvider.GetRequiredService<IExceptionHandlerService>(), logger, forExit: true))
                 manager.ApplyUpdatesAndRestart(update);
+            else
+                // Velopack applies a downloaded update at the next start, so declining only defers it.
+                updatePrompt.ShowNote(title, multiLanguageService.GetValue("updates/nextStart", version));
         }
         catch (Exception e)
         {
