@@ -61,16 +61,12 @@ public class NoticeTests
         using var app = new AppFactory();
         var client = app.CreateGatedClient();
 
-        // The status is shared by the whole process: first dismiss the messages other tests left.
-        for (var i = 0; i < 50 && (await client.GetStringAsync("/status/dismiss")).Contains("\"type\":\""); i++) { }
-
         var status = await client.GetStringAsync("/settings/checkforupdates");
 
         Assert.False(AppUpdateService.CanCheck());
         Assert.False(app.Services.GetRequiredService<AppUpdateService>().IsRunning);
         Assert.Contains("\"type\":\"Warning\",\"caption\":" +
             JsonSerializer.Serialize(app.Services.GetRequiredService<IMultiLanguageService>().GetValue("updates/unavailable")), status);
-        await client.GetAsync("/status/dismiss");
     }
 
     /// <summary>
