@@ -196,8 +196,14 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
         _hostApplicationLifetime.ApplicationStopping.Register(CloseWindowFromHost);
 
         // Blocks until the window is gone; the shutdown request after it covers closes that
-        // bypassed the handler.
-        _photinoWindow.WaitForClose();
+        // bypassed the handler. The native library is first loaded here, when the window is made.
+        try
+        {
+            _photinoWindow.WaitForClose();
+        }
+        catch (Exception exception) when (MissingWebKitNotice.TryHandle(exception, _multiLanguageService))
+        {
+        }
         RequestHostShutdown();
     }
 
