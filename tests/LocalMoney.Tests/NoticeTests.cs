@@ -65,8 +65,9 @@ public class NoticeTests
 
         Assert.False(AppUpdateService.CanCheck());
         Assert.False(app.Services.GetRequiredService<AppUpdateService>().IsRunning);
-        Assert.Contains("\"type\":\"Warning\",\"caption\":" +
-            JsonSerializer.Serialize(app.Services.GetRequiredService<IMultiLanguageService>().GetValue("updates/unavailable")), status);
+        var said = JsonDocument.Parse(status).RootElement.GetProperty("status");
+        Assert.Equal("Warning", said.GetProperty("type").GetString());
+        Assert.Equal(app.Services.GetRequiredService<IMultiLanguageService>().GetValue("updates/unavailable"), said.GetProperty("caption").GetString());
     }
 
     /// <summary>
