@@ -482,3 +482,108 @@
         });
     };
 })();
+
+// ---- Payments, recipients, categories, import rules ---------------------------------------------
+(function () {
+    'use strict';
+    var lm = window.lorsaLio.localMoney;
+
+    // Payments: the header box ticks or clears every due row.
+    document.addEventListener('change', function (event) {
+        var all = event.target.closest('.paymentsTable__all');
+        if (all) all.form.querySelectorAll('input[name=Keys]').forEach(function (box) { box.checked = all.checked; });
+    });
+
+    // Payments/Edit posts itself: an unknown recipient asks (ConfirmPayee) and resends with
+    // CreatePayee=true; an unknown category asks through the register's confirm and resends.
+    function savePayment(form, button) {
+        var data = new FormData(form);
+        if (button) data.append('Button', button);
+        var popupId = form.closest('.popup').id;
+        return lm.request('/payments/edit', data).then(function (response) {
+            var confirmField = response.headers.get('X-Register-Confirm');
+            if (confirmField) {
+                var name = form.elements[confirmField].value;
+                return lm.popup.open('/transactions/confirmpayee?name=' + encodeURIComponent(name)).then(function (choice) {
+                    if (choice !== 'yes') return;
+                    form.elements.CreatePayee.value = 'true';
+                    return savePayment(form, button);
+                });
+            }
+            return lm.handleReply(response, popupId).then(function () {
+                var again = lm.popup.get(popupId) && lm.popup.get(popupId).querySelector('.paymentEditForm');
+                if (!again || again === form) return;
+                again.elements.CreatePayee.value = data.get('CreatePayee');
+                return lm.rowEditor.confirmCategory(again, again.dataset.invalidField).then(function (created) {
+                    if (created) return savePayment(again, button);
+                });
+            });
+        });
+    }
+
+    document.addEventListener('submit', function (event) {
+        var form = event.target;
+        if (!form.classList.contains('paymentEditForm')) return;
+        event.preventDefault();
+        event.stopPropagation();
+        savePayment(form, event.submitter && event.submitter.value);
+    }, true);
+
+    // Import rule editor: only the inputs of the chosen source and destination kinds are shown.
+    document.addEventListener('change', function (event) {
+        var select = event.target;
+        if (!select.matches('.tr--importRule select')) return;
+        select.closest('tr').querySelectorAll('[data-rule-kind="' + select.name + '"]').forEach(function (input) {
+            input.hidden = input.dataset.ruleKinds.split(' ').indexOf(select.value) < 0;
+        });
+    });
+
+    // The import rule list lives in the content or in a popup (data-popup-id); its parent takes a
+    // re-rendered list.
+    function reloadRules(list) {
+        var popupId = list.dataset.popupId;
+        return lm.load(popupId ? lm.withPopupId('/importrules', popupId) : '/importrules', list.parentElement);
+    }
+
+    document.addEventListener('click', function (event) {
+        var button = event.target.closest('[data-rule-move], [data-rule-delete], [data-rule-import]');
+        if (!button) return;
+        var list = button.closest('.importRules');
+        var popupId = list.dataset.popupId || '';
+        var row = button.closest('tr');
+        if (button.dataset.ruleMove) {
+            lm.request('/importrules/move', { ID: row.dataset.id, Direction: button.dataset.ruleMove, PopupID: popupId })
+                .then(function (response) { return lm.handleReply(response, null, list.parentElement); });
+            return;
+        }
+        var reply = button.dataset.ruleDelete !== undefined
+            ? lm.request('/importrules/delete', { ID: row.dataset.id, PopupID: popupId })
+            : lm.request('/importrules/import?format=' + button.dataset.ruleImport + '&popupId=' + encodeURIComponent(popupId), {});
+        reply.then(function (response) { return lm.handleReply(response, null); }).then(function () {
+            if (popupId) reloadRules(list);
+        });
+    });
+
+    // Drag a rule row to a new place; the new order is posted once it is dropped.
+    var dragged = null;
+    document.addEventListener('dragstart', function (event) {
+        dragged = event.target.closest && event.target.closest('.tr--importRule[draggable]');
+        if (dragged) event.dataTransfer.setData('text/plain', dragged.dataset.id);
+    });
+    document.addEventListener('dragover', function (event) {
+        var over = dragged && event.target.closest('.tr--importRule');
+        if (!over || over === dragged || over.parentElement !== dragged.parentElement) return;
+        event.preventDefault();
+        var after = event.clientY > over.getBoundingClientRect().top + over.offsetHeight / 2;
+        over.parentElement.insertBefore(dragged, after ? over.nextSibling : over);
+    });
+    document.addEventListener('dragend', function () {
+        if (!dragged) return;
+        var data = new URLSearchParams();
+        dragged.parentElement.querySelectorAll('.tr--importRule').forEach(function (row) {
+            if (row.dataset.id !== '0') data.append('IDs', row.dataset.id);
+        });
+        dragged = null;
+        lm.request('/importrules/order', data);
+    });
+})();
