@@ -477,3 +477,252 @@
         });
     };
 })();
+
+// ---- Row editors (frontend.md §7 point 6) ------------------------------------------------------
+// One routine for every table whose rows swap into an editor row. Usage: the element around the
+// rows (e.g. the <tbody>) carries data-row-editor="/base" (routes /base/editrow?id=, /base/row?id=,
+// /base/save) and optionally data-edit-on="dblclick" (default click; a row with data-id="0" always
+// opens on a click). Rows are <tr data-id="N">. The editor row the server returns holds named inputs
+// (posted as form fields) and the buttons [data-row-save] and [data-row-cancel]; Enter saves, Escape
+// cancels. A button [data-row-insert="url"] opens a new editor from url after its own row (or at the
+// end of the rows when it sits outside them). Replies: a row swaps in (after saving a blank row with
+// data-id="0", a fresh one from /base/row?id=0 goes to the same end); cancel with 204/404 removes the
+// row; 400 with X-Row-Invalid-Field marks [name=Field] or [data-field=Field]; X-Register-Confirm asks
+// (ConfirmPayee) and resubmits with CreatePayee=true; an unknown Category/SubCategory asks
+// (Categories/ConfirmNewDialog), creates it (/categories/createfromentry) and resubmits; 409 focuses
+// the editor named by X-Register-Edit-Id; X-Register-Refresh fires "lm:rowrefresh" (detail.id) on the
+// rows' element. By script: lm.rowEditor.edit(row[, url]), .insert(url, before|after row), .save(row),
+// .cancel(row), .parseRows(html).
+(function () {
+    'use strict';
+    var lm = window.lorsaLio.localMoney;
+    var editor = lm.rowEditor = {};
+
+    /** Parses HTML holding <tr> elements. */
+    editor.parseRows = function (html) {
+        var template = document.createElement('template');
+        template.innerHTML = html.trim();
+        return Array.prototype.slice.call(template.content.querySelectorAll('tr'));
+    };
+
+    function containerOf(element) {
+        return element.closest('[data-row-editor]');
+    }
+
+    function isEditor(row) {
+        return !!row.querySelector('[data-row-save]');
+    }
+
+    function fields(row) {
+        var data = new FormData();
+        row.querySelectorAll('[name]').forEach(function (input) {
+            if (input.disabled || ((input.type === 'checkbox' || input.type === 'radio') && !input.checked)) return;
+            data.append(input.name, input.value);
+        });
+        return data;
+    }
+
+    function focusEditor(row, cellIndex) {
+        var selector = 'input:not([type=hidden]), select, textarea';
+        var cell = cellIndex >= 0 && row.cells[cellIndex];
+        var input = (cell && cell.querySelector(selector)) || row.querySelector(selector);
+        row.scrollIntoView({ block: 'nearest' });
+        if (input) input.focus();
+    }
+
+    function conflict(container, response) {
+        var id = response.headers.get('X-Register-Edit-Id');
+        var open = id && container.querySelector('tr[data-id="' + id + '"]');
+        if (open && isEditor(open)) focusEditor(open, -1);
+    }
+
+    // Closes another open editor first (a dirty one keeps the focus instead). Resolves true to go on.
+    function closeOthers(container, row) {
+        var open = Array.prototype.find.call(container.querySelectorAll('tr[data-id]'), function (other) {
+            return other !== row && isEditor(other);
+        });
+        if (!open) return Promise.resolve(true);
+        if (open.dataset.dirty) {
+            focusEditor(open, -1);
+            return Promise.resolve(false);
+        }
+        return editor.cancel(open);
+    }
+
+    /** Opens the editor for a row: GET url (default /base/editrow?id=) and swap it in. */
+    editor.edit = function (row, url, cellIndex) {
+        var container = containerOf(row);
+        return closeOthers(container, row).then(function (go) {
+            if (!go || !row.isConnected) return false;
+            return lm.request(url || container.dataset.rowEditor + '/editrow?id=' + row.dataset.id).then(function (response) {
+                if (response.status === 409) return conflict(container, response);
+                if (!response.ok) return lm.handleReply(response, null, document.createElement('div'));
+                return response.text().then(function (html) {
+                    var opened = editor.parseRows(html)[0];
+                    if (row.dataset.id === '0' && !row.dataset.inserted) opened.dataset.blank = 'true';
+                    if (row.dataset.inserted) opened.dataset.inserted = 'true';
+                    row.replaceWith(opened);
+                    focusEditor(opened, cellIndex);
+                    opened.dispatchEvent(new CustomEvent('lm:editrow', { bubbles: true }));
+                    return true;
+                });
+            });
+        });
+    };
+
+    /** Opens a new editor from url next to `row` (before it when `before`), or at the end of `container`. */
+    editor.insert = function (url, container, row, before) {
+        var slot = document.createElement('tr');
+        slot.dataset.id = '0';
+        slot.dataset.inserted = 'true';
+        if (row) row.parentElement.insertBefore(slot, before ? row : row.nextSibling);
+        else (container.tBodies ? container.tBodies[0] : container).appendChild(slot);
+        return editor.edit(slot, url).then(function (opened) {
+            if (slot.isConnected) slot.remove();
+            return opened;
+        });
+    };
+
+    /** Closes an editor (asking first when it holds changes) and puts the plain row back. */
+    editor.cancel = function (row) {
+        var container = containerOf(row);
+        var ask = row.dataset.dirty ? lm.form.confirmDiscard() : Promise.resolve(true);
+        return ask.then(function (discard) {
+            if (!discard) return false;
+            return lm.request(container.dataset.rowEditor + '/row?id=' + row.dataset.id).then(function (response) {
+                if (!response.ok || response.status === 204 || row.dataset.inserted) {
+                    row.remove();
+                    return true;
+                }
+                return response.text().then(function (html) {
+                    row.replaceWith(editor.parseRows(html)[0]);
+                    return true;
+                });
+            });
+        });
+    };
+
+    function markInvalid(row, field) {
+        row.querySelectorAll('.input--invalid').forEach(function (input) { input.classList.remove('input--invalid'); });
+        var inputs = field ? row.querySelectorAll('[name="' + field + '"], [data-field="' + field + '"]') : [];
+        inputs.forEach(function (input) { input.classList.add('input--invalid'); });
+        if (inputs.length) inputs[0].focus();
+    }
+
+    // An unknown (sub)category typed in a category row: ask, create it, then resolve true to resubmit.
+    function confirmCategory(row, field) {
+        var kind = row.querySelector('[name=CategoryKind]');
+        var input = row.querySelector('[name="' + field + '"]');
+        if ((field !== 'Category' && field !== 'SubCategory') || (kind && kind.value !== 'category') || !input || !input.value.trim()) {
+            return Promise.resolve(false);
+        }
+        var parent = field === 'SubCategory' ? row.querySelector('[name=Category]').value.trim() : '';
+        var url = '/categories/confirmnewdialog?name=' + encodeURIComponent(input.value.trim()) + '&parent=' + encodeURIComponent(parent);
+        return lm.popup.open(url).then(function (choice) {
+            if (choice !== 'sub' && choice !== 'expenditure' && choice !== 'revenue') return false;
+            var data = { Name: input.value.trim(), ParentName: parent, IsRevenue: choice === 'revenue' };
+            return lm.request('/categories/createfromentry', data).then(function (response) {
+                if (!response.ok) return lm.handleReply(response, null).then(function () { return false; });
+                return response.json().then(function (created) {
+                    input.value = created.name;
+                    return true;
+                });
+            });
+        });
+    }
+
+    /** Posts an editor's fields (plus `extra`) to /base/save and handles every reply. */
+    editor.save = function (row, extra) {
+        var container = containerOf(row);
+        if (row.dataset.busy) return Promise.resolve(false);
+        row.dataset.busy = 'true';
+        var data = fields(row);
+        Object.keys(extra || {}).forEach(function (name) { data.set(name, extra[name]); });
+        var atStart = !row.previousElementSibling;
+        return lm.request(container.dataset.rowEditor + '/save', data).then(function (response) {
+            delete row.dataset.busy;
+            var confirmField = response.headers.get('X-Register-Confirm');
+            if (confirmField) {
+                var value = (row.querySelector('[name="' + confirmField + '"]') || {}).value || '';
+                return lm.popup.open('/transactions/confirmpayee?name=' + encodeURIComponent(value)).then(function (choice) {
+                    if (choice === 'yes') return editor.save(row, Object.assign({}, extra, { CreatePayee: 'true' }));
+                    markInvalid(row, confirmField);
+                    return false;
+                });
+            }
+            if (response.status === 409) return conflict(container, response);
+            if (!response.ok) {
+                var field = response.headers.get('X-Row-Invalid-Field');
+                return lm.handleReply(response, null, document.createElement('div')).then(function () {
+                    if (!response.headers.get('X-Row-Invalid')) return false;
+                    markInvalid(row, field);
+                    return confirmCategory(row, field).then(function (created) {
+                        return created ? editor.save(row, extra) : false;
+                    });
+                });
+            }
+            var refresh = response.headers.get('X-Register-Refresh');
+            return response.text().then(function (html) {
+                var saved = editor.parseRows(html)[0];
+                row.replaceWith(saved);
+                if (refresh) {
+                    container.dispatchEvent(new CustomEvent('lm:rowrefresh', { bubbles: true, detail: { id: refresh } }));
+                } else if (row.dataset.blank) {
+                    lm.request(container.dataset.rowEditor + '/row?id=0').then(function (reply) { return reply.text(); }).then(function (blankHtml) {
+                        var blank = editor.parseRows(blankHtml)[0];
+                        saved.parentElement.insertBefore(blank, atStart ? saved : null);
+                    });
+                }
+                return true;
+            });
+        });
+    };
+
+    function onRowEvent(event) {
+        var row = event.target.closest('tr[data-id]');
+        var container = row && containerOf(row);
+        if (!container || isEditor(row) || event.target.closest('button, a, input, select, textarea')) return;
+        if (event.type === (container.dataset.editOn || 'click') || (event.type === 'click' && row.dataset.id === '0')) {
+            var cell = event.target.closest('td, th');
+            editor.edit(row, null, cell ? cell.cellIndex : -1);
+        }
+    }
+    document.addEventListener('click', onRowEvent);
+    document.addEventListener('dblclick', onRowEvent);
+
+    document.addEventListener('click', function (event) {
+        var button = event.target.closest('[data-row-save], [data-row-cancel], [data-row-insert]');
+        if (!button) return;
+        var row = button.closest('tr');
+        if (button.dataset.rowInsert !== undefined) {
+            var container = containerOf(button) || (function (element) {
+                while (element && !element.querySelector('[data-row-editor]')) element = element.parentElement;
+                return element && element.querySelector('[data-row-editor]');
+            })(button);
+            editor.insert(button.dataset.rowInsert, container, row && containerOf(row) ? row : null, false);
+        } else if (button.dataset.rowSave !== undefined) {
+            editor.save(row);
+        } else {
+            editor.cancel(row);
+        }
+    });
+
+    document.addEventListener('keydown', function (event) {
+        var row = event.target.closest && event.target.closest('tr[data-id]');
+        if (!row || !containerOf(row) || !isEditor(row) || row.querySelector('.dateCalendar')) return;
+        if (event.key === 'Enter' && event.target.tagName !== 'TEXTAREA' && event.target.tagName !== 'BUTTON') {
+            event.preventDefault();
+            editor.save(row);
+        } else if (event.key === 'Escape') {
+            event.preventDefault();
+            editor.cancel(row);
+        }
+    });
+
+    function onInput(event) {
+        var row = event.target.closest && event.target.closest('tr[data-id]');
+        if (row && containerOf(row) && isEditor(row)) row.dataset.dirty = 'true';
+    }
+    document.addEventListener('input', onInput);
+    document.addEventListener('change', onInput);
+})();
