@@ -726,3 +726,353 @@
     document.addEventListener('input', onInput);
     document.addEventListener('change', onInput);
 })();
+
+// ---- Register (frontend.md §7 point 7) -------------------------------------------------------
+// Infinite loading both ways (§2.7), row selection and the context menu, column filters, sort,
+// the category kind and lists of category inputs, the splits dialog and the import-rule button.
+(function () {
+    'use strict';
+    var lm = window.lorsaLio.localMoney;
+    var register = lm.register = {};
+    var splitsEditor = null;
+
+    function savedRows(table) {
+        return table.querySelectorAll('.register__rows tr[data-id]:not([data-id="0"]):not([data-id="-1"])');
+    }
+
+    function replaceTable(table, html) {
+        lm.setHtml(table.parentElement, html);
+    }
+
+    /** Called by the Table view: DateAscending opens at the bottom, where the newest rows are. */
+    register.init = function () {
+        document.querySelectorAll('.register:not([data-ready])').forEach(function (table) {
+            table.dataset.ready = 'true';
+            var scroll = table.querySelector('.register__scroll');
+            if (table.dataset.ascending === 'true') scroll.scrollTop = scroll.scrollHeight;
+            table.addEventListener('lm:rowrefresh', function (event) { register.refresh(table, event.detail.id); });
+        });
+    };
+
+    /** Reloads the register window around a row (after a save that moved it or changed balances). */
+    register.refresh = function (table, id) {
+        var url = '/transactions?skip=' + table.dataset.skipped + '&take=' + (savedRows(table).length + 1) + '&focusID=' + id;
+        return lm.load(url).then(function () {
+            var row = document.querySelector('.register__rows tr[data-id="' + id + '"]');
+            if (!row) return;
+            row.classList.add('register__row--selected');
+            row.scrollIntoView({ block: 'center' });
+        });
+    };
+
+    // Infinite loading: DateDescending grows downward from skip 0; DateAscending grows upward.
+    function loadMore(scroll) {
+        var table = scroll.closest('.register');
+        if (table.dataset.loading) return;
+        var skipped = Number(table.dataset.skipped), take = Number(table.dataset.take);
+        var loaded = savedRows(table).length, total = Number(table.dataset.total);
+        var ascending = table.dataset.ascending === 'true';
+        var url;
+        if (!ascending && scroll.scrollTop + scroll.clientHeight > scroll.scrollHeight - 400 && skipped + loaded < total) {
+            url = '/transactions/infinityload?skip=' + (skipped + loaded) + '&take=' + take;
+        } else if (ascending && scroll.scrollTop < 400 && skipped > 0) {
+            var skip = Math.max(0, skipped - take);
+            url = '/transactions/infinityload?skip=' + skip + '&take=' + (skipped - skip);
+        } else {
+            return;
+        }
+        table.dataset.loading = 'true';
+        lm.request(url).then(function (response) { return response.text(); }).then(function (html) {
+            delete table.dataset.loading;
+            var rows = lm.rowEditor.parseRows(html), body = table.querySelector('.register__rows');
+            if (!ascending) {
+                rows.forEach(function (row) { body.appendChild(row); });
+                return;
+            }
+            var height = scroll.scrollHeight;
+            rows.reverse().forEach(function (row) { body.insertBefore(row, body.firstElementChild); });
+            scroll.scrollTop += scroll.scrollHeight - height;
+            table.dataset.skipped = Math.max(0, skipped - take);
+        });
+    }
+
+    document.addEventListener('scroll', function (event) {
+        if (event.target.classList && event.target.classList.contains('register__scroll')) loadMore(event.target);
+    }, true);
+
+    // Selection: click selects one row, Ctrl-click toggles, Shift-click extends from the anchor.
+    document.addEventListener('click', function (event) {
+        var row = event.target.closest('.register__rows tr[data-id]');
+        if (!row || row.classList.contains('editRow') || Number(row.dataset.id) <= 0) return;
+        var body = row.parentElement;
+        var anchor = body.querySelector('tr[data-anchor]');
+        if (event.shiftKey && anchor) {
+            var rows = Array.prototype.slice.call(body.rows);
+            var from = rows.indexOf(anchor), to = rows.indexOf(row);
+            rows.forEach(function (other, index) {
+                other.classList.toggle('register__row--selected', Number(other.dataset.id) > 0 &&
+                    index >= Math.min(from, to) && index <= Math.max(from, to));
+            });
+            return;
+        }
+        if (!event.ctrlKey && !event.metaKey) {
+            body.querySelectorAll('.register__row--selected').forEach(function (other) { other.classList.remove('register__row--selected'); });
+        }
+        if (event.ctrlKey || event.metaKey) row.classList.toggle('register__row--selected');
+        else row.classList.add('register__row--selected');
+        if (anchor) delete anchor.dataset.anchor;
+        row.dataset.anchor = 'true';
+    });
+
+    // Context menu on the selected rows.
+    function closeMenu() {
+        var menu = document.querySelector('.contextNavHost');
+        if (menu) menu.remove();
+    }
+
+    document.addEventListener('contextmenu', function (event) {
+        var row = event.target.closest('.register__rows tr[data-id]');
+        closeMenu();
+        if (!row) return;
+        event.preventDefault();
+        if (!row.classList.contains('register__row--selected') && Number(row.dataset.id) > 0) {
+            row.parentElement.querySelectorAll('.register__row--selected').forEach(function (other) { other.classList.remove('register__row--selected'); });
+            row.classList.add('register__row--selected');
+        }
+        var ids = Array.prototype.map.call(row.parentElement.querySelectorAll('.register__row--selected'), function (selected) { return selected.dataset.id; });
+        var url = '/transactions/contextnav?ids=' + ids.join(',') + '&anchorId=' + row.dataset.id;
+        lm.request(url).then(function (response) {
+            if (response.status !== 200) return;
+            return response.text().then(function (html) {
+                var host = document.createElement('div');
+                host.className = 'contextNavHost';
+                host.style.left = event.clientX + 'px';
+                host.style.top = event.clientY + 'px';
+                host.innerHTML = html;
+                host.dataset.rowId = row.dataset.id;
+                document.body.appendChild(host);
+                var first = host.querySelector('button');
+                if (first) first.focus();
+            });
+        });
+    });
+
+    document.addEventListener('click', function (event) {
+        var menu = event.target.closest('.contextNavHost');
+        var action = event.target.closest('[data-context-action]');
+        closeMenu();
+        if (!menu || !action) return;
+        var row = document.querySelector('.register__rows tr[data-id="' + action.dataset.id + '"]');
+        if (!row) return;
+        if (action.dataset.contextAction === 'edit') {
+            lm.rowEditor.edit(row);
+        } else {
+            lm.rowEditor.insert('/transactions/insertrow?anchorId=' + action.dataset.id, null, row, true);
+        }
+    });
+
+    document.addEventListener('keydown', function (event) {
+        if (event.key === 'Escape') closeMenu();
+    });
+
+    // Sort and column filters replace the whole table.
+    document.addEventListener('click', function (event) {
+        var table = event.target.closest('.register');
+        if (!table) return;
+        if (event.target.closest('.register__sort')) {
+            lm.request('/transactions/sort', {}).then(function (response) { return response.text(); }).then(function (html) {
+                replaceTable(table, html);
+            });
+            return;
+        }
+        var button = event.target.closest('.register__filterButton');
+        var close = event.target.closest('.registerFilter__close');
+        if (close) close.closest('form').hidden = true;
+        if (!button) return;
+        table.querySelectorAll('.registerFilter').forEach(function (form) {
+            form.hidden = form.dataset.filterColumn !== button.dataset.filterColumn || !form.hidden;
+            if (form.hidden) return;
+            form.style.left = Math.min(button.closest('th').offsetLeft, table.clientWidth - form.offsetWidth) + 'px';
+            form.querySelector('input:not([type=hidden])').focus();
+        });
+    });
+
+    document.addEventListener('submit', function (event) {
+        var form = event.target;
+        if (!form.classList.contains('registerFilter')) return;
+        event.preventDefault();
+        event.stopPropagation();
+        var data = new FormData(form);
+        if (event.submitter && event.submitter.name) data.append(event.submitter.name, event.submitter.value);
+        var table = form.closest('.register');
+        lm.request('/transactions/filter', data).then(function (response) {
+            return response.text().then(function (html) {
+                if (response.ok) replaceTable(table, html);
+                else if (html) form.outerHTML = html;
+            });
+        });
+    }, true);
+
+    // Category inputs: the kind (category/split/transfer) follows the text, and the subcategory
+    // input offers the subcategories of the chosen category, or the accounts for a transfer.
+    function categoryChanged(input, openSplits) {
+        var scope = input.closest('[data-split-label]') || input.closest('form') || input.closest('tr');
+        var row = input.closest('tr');
+        var value = input.value.trim();
+        var kind = scope.dataset && value && value === scope.dataset.transferLabel ? 'transfer'
+            : scope.dataset && value && value === scope.dataset.splitLabel ? 'split' : 'category';
+        var kindInput = row.querySelector('[name$=CategoryKind]');
+        if (kindInput) kindInput.value = kind;
+        var sub = row.querySelector('.editRow__subCategory');
+        var list = kind === 'transfer' ? scope.querySelector('datalist[data-transfer]')
+            : Array.prototype.find.call(scope.querySelectorAll('datalist[data-category]'), function (candidate) {
+                return candidate.dataset.category.toLowerCase() === value.toLowerCase();
+            });
+        if (sub) sub.setAttribute('list', list ? list.id : '');
+        if (kind === 'split' && openSplits && row.classList.contains('editRow')) openSplitsFor(row);
+    }
+
+    document.addEventListener('change', function (event) {
+        if (event.target.classList && event.target.classList.contains('editRow__category')) categoryChanged(event.target, true);
+    });
+
+    document.addEventListener('lm:editrow', function (event) {
+        event.target.querySelectorAll('.editRow__category').forEach(function (input) { categoryChanged(input, false); });
+    });
+
+    // Import-rule suggestion for the row in edit.
+    document.addEventListener('click', function (event) {
+        var button = event.target.closest('.editRow__rules');
+        if (!button) return;
+        var row = button.closest('tr');
+        var get = function (name) { return row.querySelector('[name=' + name + ']'); };
+        var plain = get('CategoryKind').value === 'category';
+        lm.request('/importrules/apply', {
+            Purpose: get('Purpose').value, RecipientName: get('Recipient').value,
+            CategoryName: plain ? get('Category').value : '', SubCategoryName: plain ? get('SubCategory').value : '',
+            AllowCategory: plain, AllowTransfer: plain
+        }).then(function (response) { return response.json(); }).then(function (result) {
+            if (result.recipient) get('Recipient').value = result.recipient;
+            if (plain && result.category) {
+                get('Category').value = result.category;
+                get('SubCategory').value = result.subCategory || '';
+                categoryChanged(get('Category'), false);
+            }
+            row.dataset.dirty = 'true';
+        });
+    });
+
+    // Splits dialog: from a row in edit (the lines go back into its hidden Splits[i].* inputs), or
+    // for a saved split row (POST /transactions/savesplits, the returned row replaces it).
+    function openSplitsFor(row) {
+        splitsEditor = row;
+        lm.popup.open('/transactions/splitsdialog').then(function () { splitsEditor = null; });
+    }
+
+    document.addEventListener('click', function (event) {
+        var button = event.target.closest('.editRow__splits');
+        if (button) openSplitsFor(button.closest('tr'));
+    });
+
+    function parseAmount(text) {
+        text = (text || '').replace(/[\s'’]/g, '');
+        var comma = text.lastIndexOf(','), point = text.lastIndexOf('.');
+        if (comma > point) text = text.replace(/\./g, '').replace(',', '.');
+        else text = text.replace(/,/g, '');
+        return Math.abs(parseFloat(text)) || 0;
+    }
+
+    register.bindSplits = function (formId, popupId) {
+        var form = lm.popup.get(popupId).querySelector('#' + formId);
+        var lines = form.querySelector('.splitsDialog__lines');
+        var template = form.querySelector('.splitsDialog__template').innerHTML;
+        var editor = splitsEditor;
+
+        function renumber() {
+            Array.prototype.forEach.call(lines.rows, function (line, index) {
+                line.querySelectorAll('[name]').forEach(function (input) {
+                    input.name = input.name.replace(/^splits\[[^\]]*\]/, 'splits[' + index + ']');
+                });
+            });
+            var sum = 0;
+            lines.querySelectorAll('.splitsDialog__amount').forEach(function (input) { sum += parseAmount(input.value); });
+            var parent = parseAmount(form.querySelector('.splitsDialog__parent').value);
+            var sumOutput = form.querySelector('.splitsDialog__sum');
+            sumOutput.value = sum.toFixed(2);
+            sumOutput.classList.toggle('input--invalid', Math.abs(sum - parent) >= 0.005);
+        }
+
+        function addLine(values) {
+            lines.insertAdjacentHTML('beforeend', template.replace(/__index__/g, lines.rows.length));
+            var line = lines.rows[lines.rows.length - 1];
+            Object.keys(values || {}).forEach(function (field) {
+                line.querySelector('[data-split-field=' + field + ']').value = values[field];
+            });
+            return line;
+        }
+
+        if (editor) {
+            var amount = editor.querySelector('[name=Payment]').value || editor.querySelector('[name=Deposit]').value;
+            form.querySelector('.splitsDialog__parent').value = parseAmount(amount).toFixed(2);
+            var hidden = editor.querySelectorAll('.editRow__splitLines input[name$=".Category"]');
+            if (hidden.length) {
+                lines.innerHTML = '';
+                hidden.forEach(function (input) {
+                    var prefix = input.name.slice(0, -'Category'.length);
+                    var values = {};
+                    ['ID', 'Category', 'SubCategory', 'Amount', 'Purpose'].forEach(function (field) {
+                        values[field] = editor.querySelector('[name="' + prefix + field + '"]').value;
+                    });
+                    addLine(values);
+                });
+            }
+        }
+        form.querySelectorAll('.editRow__category').forEach(function (input) { categoryChanged(input, false); });
+        renumber();
+
+        form.querySelector('.splitsDialog__add').addEventListener('click', function () {
+            addLine().querySelector('input:not([type=hidden])').focus();
+            renumber();
+        });
+        lines.addEventListener('click', function (event) {
+            if (!event.target.closest('.splitsDialog__remove')) return;
+            event.target.closest('tr').remove();
+            renumber();
+            lm.form.markDirty(form);
+        });
+        lines.addEventListener('input', renumber);
+
+        form.addEventListener('submit', function (event) {
+            event.preventDefault();
+            event.stopPropagation();
+            if (editor) {
+                var target = editor.querySelector('.editRow__splitLines');
+                target.innerHTML = '';
+                Array.prototype.forEach.call(lines.rows, function (line, index) {
+                    line.querySelectorAll('[data-split-field]').forEach(function (input) {
+                        var hiddenInput = document.createElement('input');
+                        hiddenInput.type = 'hidden';
+                        hiddenInput.name = 'Splits[' + index + '].' + input.dataset.splitField;
+                        hiddenInput.value = input.value;
+                        target.appendChild(hiddenInput);
+                    });
+                });
+                editor.querySelector('[name=CategoryKind]').value = 'split';
+                editor.querySelector('[name=Category]').value = editor.dataset.splitLabel;
+                editor.querySelector('[name=SubCategory]').value = '';
+                editor.dataset.dirty = 'true';
+                lm.popup.close(popupId, 'ok');
+                return;
+            }
+            lm.request('/transactions/savesplits', new FormData(form)).then(function (response) {
+                if (!response.ok) return lm.handleReply(response, null, document.createElement('div'));
+                return response.text().then(function (html) {
+                    var id = form.dataset.transactionId;
+                    var old = document.querySelector('.register__rows tr[data-id="' + id + '"]');
+                    if (old) old.replaceWith(lm.rowEditor.parseRows(html)[0]);
+                    lm.popup.close(popupId, 'ok');
+                });
+            });
+        }, false);
+    };
+})();
