@@ -84,4 +84,27 @@ public class RegisterViewTests
         Assert.Equal(3, Regex.Matches(dialog, "class=\"splitsDialog__line\"").Count);
         Assert.Contains("data-parent-amount=\"30.00\"", dialog);
     }
+
+    [Fact]
+    public async Task ImportPreviewListsTheStatementAndPostsItsRowsBackByIndex()
+    {
+        using var app = new AppFactory();
+        var client = await Prepare(app);
+        app.Dialogs.Paths.Enqueue(Path.Combine(AppContext.BaseDirectory, "Data", "register-statement.xml"));
+        Assert.Contains("/transactions/importpreview", await client.GetStringAsync("/transactions/import"));
+
+        var preview = await client.GetStringAsync("/transactions/importpreview?popupId=p");
+        Assert.Contains("Bakery Miller", preview);
+        Assert.Contains("name=\"Rows[1].Import\"", preview);
+
+        // Every input as the browser posts it (unchecked boxes left out), a category typed in each row, then Import.
+        var fields = Regex.Matches(preview, "<input([^>]*)>").Select(input => input.Groups[1].Value)
+            .Where(input => !input.Contains("type=\"checkbox\"") || input.Contains("checked"))
+            .Select(input => (Regex.Match(input, "name=\"([^\"]*)\"").Groups[1].Value, System.Net.WebUtility.HtmlDecode(Regex.Match(input, "value=\"([^\"]*)\"").Groups[1].Value)))
+            .Where(field => field.Item1 != "")
+            .Select(field => field.Item1.EndsWith("].Category") ? (field.Item1, "Food") : field);
+        var reply = await client.PostAsync("/transactions/importpreview", Form([.. fields, ("Button", "import")]));
+        Assert.Equal("application/json; charset=utf-8", reply.Content.Headers.ContentType!.ToString());
+        Assert.Contains("data-total=\"2\"", await client.GetStringAsync("/transactions"));
+    }
 }
