@@ -491,8 +491,8 @@
 // (ConfirmPayee) and resubmits with CreatePayee=true; an unknown Category/SubCategory asks
 // (Categories/ConfirmNewDialog), creates it (/categories/createfromentry) and resubmits; 409 focuses
 // the editor named by X-Register-Edit-Id; X-Register-Refresh fires "lm:rowrefresh" (detail.id) on the
-// rows' element. By script: lm.rowEditor.edit(row[, url]), .insert(url, before|after row), .save(row),
-// .cancel(row), .parseRows(html).
+// rows' element, and every saved row fires "lm:rowsaved". By script: lm.rowEditor.edit(row[, url]),
+// .insert(url, container, row, before), .save(row), .cancel(row), .parseRows(html).
 (function () {
     'use strict';
     var lm = window.lorsaLio.localMoney;
@@ -665,6 +665,7 @@
             return response.text().then(function (html) {
                 var saved = editor.parseRows(html)[0];
                 row.replaceWith(saved);
+                saved.dispatchEvent(new CustomEvent('lm:rowsaved', { bubbles: true }));
                 if (refresh) {
                     container.dispatchEvent(new CustomEvent('lm:rowrefresh', { bubbles: true, detail: { id: refresh } }));
                 } else if (row.dataset.blank) {
@@ -753,6 +754,15 @@
             table.addEventListener('lm:rowrefresh', function (event) { register.refresh(table, event.detail.id); });
         });
     };
+
+    // Balances change with every saved row: reload the account selectors.
+    document.addEventListener('lm:rowsaved', function (event) {
+        var selectors = event.target.closest('.register') && document.querySelector('.accountSelectors');
+        if (!selectors) return;
+        lm.request('/transactions/accountselectors').then(function (response) { return response.text(); }).then(function (html) {
+            selectors.outerHTML = html;
+        });
+    });
 
     /** Reloads the register window around a row (after a save that moved it or changed balances). */
     register.refresh = function (table, id) {
