@@ -61,19 +61,13 @@ public class NoticeTests
         using var app = new AppFactory();
         var client = app.CreateGatedClient();
 
-        Assert.False(AppUpdateService.CanCheck());
         var status = await client.GetStringAsync("/settings/checkforupdates");
-        Assert.False(app.Services.GetRequiredService<AppUpdateService>().IsRunning);
 
-        // The status is shared by the whole process, so messages other tests left are shown first.
-        var said = "\"type\":\"Warning\",\"caption\":" +
-            JsonSerializer.Serialize(app.Services.GetRequiredService<IMultiLanguageService>().GetValue("updates/unavailable"));
-        for (var i = 0; i < 60 && !status.Contains(said); i++)
-        {
-            await Task.Delay(250);
-            status = await client.GetStringAsync("/status");
-        }
-        Assert.Contains(said, status);
+        Assert.False(AppUpdateService.CanCheck());
+        Assert.False(app.Services.GetRequiredService<AppUpdateService>().IsRunning);
+        var said = JsonDocument.Parse(status).RootElement.GetProperty("status");
+        Assert.Equal("Warning", said.GetProperty("type").GetString());
+        Assert.Equal(app.Services.GetRequiredService<IMultiLanguageService>().GetValue("updates/unavailable"), said.GetProperty("caption").GetString());
     }
 
     /// <summary>
