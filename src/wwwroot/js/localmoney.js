@@ -483,6 +483,616 @@
     };
 })();
 
+// ---- Row editors (frontend.md §7 point 6) ------------------------------------------------------
+// One routine for every table whose rows swap into an editor row. Usage: the element around the
+// rows (e.g. the <tbody>) carries data-row-editor="/base" (routes /base/editrow?id=, /base/row?id=,
+// /base/save) and optionally data-edit-on="dblclick" (default click; a row with data-id="0" always
+// opens on a click). Rows are <tr data-id="N">. The editor row the server returns holds named inputs
+// (posted as form fields) and the buttons [data-row-save] and [data-row-cancel]; Enter saves, Escape
+// cancels. A button [data-row-insert="url"] opens a new editor from url after its own row (or at the
+// end of the rows when it sits outside them). Replies: a row swaps in (after saving a blank row with
+// data-id="0", a fresh one from /base/row?id=0 goes to the same end); cancel with 204/404 removes the
+// row; 400 with X-Row-Invalid-Field marks [name=Field] or [data-field=Field]; X-Register-Confirm asks
+// (ConfirmPayee) and resubmits with CreatePayee=true; an unknown Category/SubCategory asks
+// (Categories/ConfirmNewDialog), creates it (/categories/createfromentry) and resubmits; 409 focuses
+// the editor named by X-Register-Edit-Id; X-Register-Refresh fires "lm:rowrefresh" (detail.id) on the
+// rows' element, and every saved row fires "lm:rowsaved". By script: lm.rowEditor.edit(row[, url]),
+// .insert(url, container, row, before), .save(row), .cancel(row), .parseRows(html).
+(function () {
+    'use strict';
+    var lm = window.lorsaLio.localMoney;
+    var editor = lm.rowEditor = {};
+
+    /** Parses HTML holding <tr> elements. */
+    editor.parseRows = function (html) {
+        var template = document.createElement('template');
+        template.innerHTML = html.trim();
+        return Array.prototype.slice.call(template.content.querySelectorAll('tr'));
+    };
+
+    function containerOf(element) {
+        return element.closest('[data-row-editor]');
+    }
+
+    function isEditor(row) {
+        return !!row.querySelector('[data-row-save]');
+    }
+
+    function fields(row) {
+        var data = new FormData();
+        row.querySelectorAll('[name]').forEach(function (input) {
+            if (input.disabled || ((input.type === 'checkbox' || input.type === 'radio') && !input.checked)) return;
+            data.append(input.name, input.value);
+        });
+        return data;
+    }
+
+    function focusEditor(row, cellIndex) {
+        var selector = 'input:not([type=hidden]), select, textarea';
+        var cell = cellIndex >= 0 && row.cells[cellIndex];
+        var input = (cell && cell.querySelector(selector)) || row.querySelector(selector);
+        row.scrollIntoView({ block: 'nearest' });
+        if (input) input.focus();
+    }
+
+    function conflict(container, response) {
+        var id = response.headers.get('X-Register-Edit-Id');
+        var open = id && container.querySelector('tr[data-id="' + id + '"]');
+        if (open && isEditor(open)) focusEditor(open, -1);
+    }
+
+    // Closes another open editor first (a dirty one keeps the focus instead). Resolves true to go on.
+    function closeOthers(container, row) {
+        var open = Array.prototype.find.call(container.querySelectorAll('tr[data-id]'), function (other) {
+            return other !== row && isEditor(other);
+        });
+        if (!open) return Promise.resolve(true);
+        if (open.dataset.dirty) {
+            focusEditor(open, -1);
+            return Promise.resolve(false);
+        }
+        return editor.cancel(open);
+    }
+
+    /** Opens the editor for a row: GET url (default /base/editrow?id=) and swap it in. */
+    editor.edit = function (row, url, cellIndex) {
+        var container = containerOf(row);
+        return closeOthers(container, row).then(function (go) {
+            if (!go || !row.isConnected) return false;
+            return lm.request(url || container.dataset.rowEditor + '/editrow?id=' + row.dataset.id).then(function (response) {
+                if (response.status === 409) return conflict(container, response);
+                if (!response.ok) return lm.handleReply(response, null, document.createElement('div'));
+                return response.text().then(function (html) {
+                    var opened = editor.parseRows(html)[0];
+                    if (row.dataset.id === '0' && !row.dataset.inserted) opened.dataset.blank = 'true';
+                    if (row.dataset.inserted) opened.dataset.inserted = 'true';
+                    row.replaceWith(opened);
+                    focusEditor(opened, cellIndex);
+                    opened.dispatchEvent(new CustomEvent('lm:editrow', { bubbles: true }));
+                    return true;
+                });
+            });
+        });
+    };
+
+    /** Opens a new editor from url next to `row` (before it when `before`), or at the end of `container`. */
+    editor.insert = function (url, container, row, before) {
+        var slot = document.createElement('tr');
+        slot.dataset.id = '0';
+        slot.dataset.inserted = 'true';
+        if (row) row.parentElement.insertBefore(slot, before ? row : row.nextSibling);
+        else (container.tBodies ? container.tBodies[0] : container).appendChild(slot);
+        return editor.edit(slot, url).then(function (opened) {
+            if (slot.isConnected) slot.remove();
+            return opened;
+        });
+    };
+
+    /** Closes an editor (asking first when it holds changes) and puts the plain row back. */
+    editor.cancel = function (row) {
+        var container = containerOf(row);
+        var ask = row.dataset.dirty ? lm.form.confirmDiscard() : Promise.resolve(true);
+        return ask.then(function (discard) {
+            if (!discard) return false;
+            return lm.request(container.dataset.rowEditor + '/row?id=' + row.dataset.id).then(function (response) {
+                if (!response.ok || response.status === 204 || row.dataset.inserted) {
+                    row.remove();
+                    return true;
+                }
+                return response.text().then(function (html) {
+                    row.replaceWith(editor.parseRows(html)[0]);
+                    return true;
+                });
+            });
+        });
+    };
+
+    function markInvalid(row, field) {
+        row.querySelectorAll('.input--invalid').forEach(function (input) { input.classList.remove('input--invalid'); });
+        var inputs = field ? row.querySelectorAll('[name="' + field + '"], [data-field="' + field + '"]') : [];
+        inputs.forEach(function (input) { input.classList.add('input--invalid'); });
+        if (inputs.length) inputs[0].focus();
+    }
+
+    // An unknown (sub)category typed in a category row: ask, create it, then resolve true to resubmit.
+    editor.confirmCategory = confirmCategory;
+    function confirmCategory(row, field) {
+        var kind = row.querySelector('[name=CategoryKind]');
+        var input = row.querySelector('[name="' + field + '"]');
+        if ((field !== 'Category' && field !== 'SubCategory') || (kind && kind.value !== 'category') || !input || !input.value.trim()) {
+            return Promise.resolve(false);
+        }
+        var parent = field === 'SubCategory' ? row.querySelector('[name=Category]').value.trim() : '';
+        var url = '/categories/confirmnewdialog?name=' + encodeURIComponent(input.value.trim()) + '&parent=' + encodeURIComponent(parent);
+        return lm.popup.open(url).then(function (choice) {
+            if (choice !== 'sub' && choice !== 'expenditure' && choice !== 'revenue') return false;
+            var data = { Name: input.value.trim(), ParentName: parent, IsRevenue: choice === 'revenue' };
+            return lm.request('/categories/createfromentry', data).then(function (response) {
+                if (!response.ok) return lm.handleReply(response, null).then(function () { return false; });
+                return response.json().then(function (created) {
+                    input.value = created.name;
+                    return true;
+                });
+            });
+        });
+    }
+
+    /** Posts an editor's fields (plus `extra`) to /base/save and handles every reply. */
+    editor.save = function (row, extra) {
+        var container = containerOf(row);
+        if (row.dataset.busy) return Promise.resolve(false);
+        row.dataset.busy = 'true';
+        var data = fields(row);
+        Object.keys(extra || {}).forEach(function (name) { data.set(name, extra[name]); });
+        var atStart = !row.previousElementSibling;
+        return lm.request(container.dataset.rowEditor + '/save', data).then(function (response) {
+            delete row.dataset.busy;
+            var confirmField = response.headers.get('X-Register-Confirm');
+            if (confirmField) {
+                var value = (row.querySelector('[name="' + confirmField + '"]') || {}).value || '';
+                return lm.popup.open('/transactions/confirmpayee?name=' + encodeURIComponent(value)).then(function (choice) {
+                    if (choice === 'yes') return editor.save(row, Object.assign({}, extra, { CreatePayee: 'true' }));
+                    markInvalid(row, confirmField);
+                    return false;
+                });
+            }
+            if (response.status === 409) return conflict(container, response);
+            if (!response.ok) {
+                var field = response.headers.get('X-Row-Invalid-Field');
+                return lm.handleReply(response, null, document.createElement('div')).then(function () {
+                    if (!response.headers.get('X-Row-Invalid')) return false;
+                    markInvalid(row, field);
+                    return confirmCategory(row, field).then(function (created) {
+                        return created ? editor.save(row, extra) : false;
+                    });
+                });
+            }
+            var refresh = response.headers.get('X-Register-Refresh');
+            return response.text().then(function (html) {
+                var saved = editor.parseRows(html)[0];
+                row.replaceWith(saved);
+                saved.dispatchEvent(new CustomEvent('lm:rowsaved', { bubbles: true }));
+                if (refresh) {
+                    container.dispatchEvent(new CustomEvent('lm:rowrefresh', { bubbles: true, detail: { id: refresh } }));
+                } else if (row.dataset.blank) {
+                    lm.request(container.dataset.rowEditor + '/row?id=0').then(function (reply) { return reply.text(); }).then(function (blankHtml) {
+                        var blank = editor.parseRows(blankHtml)[0];
+                        saved.parentElement.insertBefore(blank, atStart ? saved : null);
+                    });
+                }
+                return true;
+            });
+        });
+    };
+
+    function onRowEvent(event) {
+        var row = event.target.closest('tr[data-id]');
+        var container = row && containerOf(row);
+        if (!container || isEditor(row) || event.target.closest('button, a, input, select, textarea')) return;
+        if (event.type === (container.dataset.editOn || 'click') || (event.type === 'click' && row.dataset.id === '0')) {
+            var cell = event.target.closest('td, th');
+            editor.edit(row, null, cell ? cell.cellIndex : -1);
+        }
+    }
+    document.addEventListener('click', onRowEvent);
+    document.addEventListener('dblclick', onRowEvent);
+
+    document.addEventListener('click', function (event) {
+        var button = event.target.closest('[data-row-save], [data-row-cancel], [data-row-insert]');
+        if (!button) return;
+        var row = button.closest('tr');
+        if (button.dataset.rowInsert !== undefined) {
+            var container = containerOf(button) || (function (element) {
+                while (element && !element.querySelector('[data-row-editor]')) element = element.parentElement;
+                return element && element.querySelector('[data-row-editor]');
+            })(button);
+            editor.insert(button.dataset.rowInsert, container, row && containerOf(row) ? row : null, false);
+        } else if (button.dataset.rowSave !== undefined) {
+            editor.save(row);
+        } else {
+            editor.cancel(row);
+        }
+    });
+
+    document.addEventListener('keydown', function (event) {
+        var row = event.target.closest && event.target.closest('tr[data-id]');
+        if (!row || !containerOf(row) || !isEditor(row) || row.querySelector('.dateCalendar')) return;
+        if (event.key === 'Enter' && event.target.tagName !== 'TEXTAREA' && event.target.tagName !== 'BUTTON') {
+            event.preventDefault();
+            editor.save(row);
+        } else if (event.key === 'Escape') {
+            event.preventDefault();
+            editor.cancel(row);
+        }
+    });
+
+    function onInput(event) {
+        var row = event.target.closest && event.target.closest('tr[data-id]');
+        if (row && containerOf(row) && isEditor(row)) row.dataset.dirty = 'true';
+    }
+    document.addEventListener('input', onInput);
+    document.addEventListener('change', onInput);
+})();
+
+// ---- Register (frontend.md §7 point 7) -------------------------------------------------------
+// Infinite loading both ways (§2.7), row selection and the context menu, column filters, sort,
+// the category kind and lists of category inputs, the splits dialog and the import-rule button.
+(function () {
+    'use strict';
+    var lm = window.lorsaLio.localMoney;
+    var register = lm.register = {};
+    var splitsEditor = null;
+
+    function savedRows(table) {
+        return table.querySelectorAll('.register__rows tr[data-id]:not([data-id="0"]):not([data-id="-1"])');
+    }
+
+    function replaceTable(table, html) {
+        lm.setHtml(table.parentElement, html);
+    }
+
+    /** Called by the Table view: DateAscending opens at the bottom, where the newest rows are. */
+    register.init = function () {
+        document.querySelectorAll('.register:not([data-ready])').forEach(function (table) {
+            table.dataset.ready = 'true';
+            var scroll = table.querySelector('.register__scroll');
+            if (table.dataset.ascending === 'true') scroll.scrollTop = scroll.scrollHeight;
+            table.addEventListener('lm:rowrefresh', function (event) { register.refresh(table, event.detail.id); });
+        });
+    };
+
+    // Balances change with every saved row: reload the account selectors.
+    document.addEventListener('lm:rowsaved', function (event) {
+        var selectors = event.target.closest('.register') && document.querySelector('.accountSelectors');
+        if (!selectors) return;
+        lm.request('/transactions/accountselectors').then(function (response) { return response.text(); }).then(function (html) {
+            selectors.outerHTML = html;
+        });
+    });
+
+    /** Reloads the register window around a row (after a save that moved it or changed balances). */
+    register.refresh = function (table, id) {
+        var url = '/transactions?skip=' + table.dataset.skipped + '&take=' + (savedRows(table).length + 1) + '&focusID=' + id;
+        return lm.load(url).then(function () {
+            var row = document.querySelector('.register__rows tr[data-id="' + id + '"]');
+            if (!row) return;
+            row.classList.add('register__row--selected');
+            row.scrollIntoView({ block: 'center' });
+        });
+    };
+
+    // Infinite loading: DateDescending grows downward from skip 0; DateAscending grows upward.
+    function loadMore(scroll) {
+        var table = scroll.closest('.register');
+        if (table.dataset.loading) return;
+        var skipped = Number(table.dataset.skipped), take = Number(table.dataset.take);
+        var loaded = savedRows(table).length, total = Number(table.dataset.total);
+        var ascending = table.dataset.ascending === 'true';
+        var url;
+        if (!ascending && scroll.scrollTop + scroll.clientHeight > scroll.scrollHeight - 400 && skipped + loaded < total) {
+            url = '/transactions/infinityload?skip=' + (skipped + loaded) + '&take=' + take;
+        } else if (ascending && scroll.scrollTop < 400 && skipped > 0) {
+            var skip = Math.max(0, skipped - take);
+            url = '/transactions/infinityload?skip=' + skip + '&take=' + (skipped - skip);
+        } else {
+            return;
+        }
+        table.dataset.loading = 'true';
+        lm.request(url).then(function (response) { return response.text(); }).then(function (html) {
+            delete table.dataset.loading;
+            var rows = lm.rowEditor.parseRows(html), body = table.querySelector('.register__rows');
+            if (!ascending) {
+                rows.forEach(function (row) { body.appendChild(row); });
+                return;
+            }
+            var height = scroll.scrollHeight;
+            rows.reverse().forEach(function (row) { body.insertBefore(row, body.firstElementChild); });
+            scroll.scrollTop += scroll.scrollHeight - height;
+            table.dataset.skipped = Math.max(0, skipped - take);
+        });
+    }
+
+    document.addEventListener('scroll', function (event) {
+        if (event.target.classList && event.target.classList.contains('register__scroll')) loadMore(event.target);
+    }, true);
+
+    // Selection: click selects one row, Ctrl-click toggles, Shift-click extends from the anchor.
+    document.addEventListener('click', function (event) {
+        var row = event.target.closest('.register__rows tr[data-id]');
+        if (!row || row.classList.contains('editRow') || Number(row.dataset.id) <= 0) return;
+        var body = row.parentElement;
+        var anchor = body.querySelector('tr[data-anchor]');
+        if (event.shiftKey && anchor) {
+            var rows = Array.prototype.slice.call(body.rows);
+            var from = rows.indexOf(anchor), to = rows.indexOf(row);
+            rows.forEach(function (other, index) {
+                other.classList.toggle('register__row--selected', Number(other.dataset.id) > 0 &&
+                    index >= Math.min(from, to) && index <= Math.max(from, to));
+            });
+            return;
+        }
+        if (!event.ctrlKey && !event.metaKey) {
+            body.querySelectorAll('.register__row--selected').forEach(function (other) { other.classList.remove('register__row--selected'); });
+        }
+        if (event.ctrlKey || event.metaKey) row.classList.toggle('register__row--selected');
+        else row.classList.add('register__row--selected');
+        if (anchor) delete anchor.dataset.anchor;
+        row.dataset.anchor = 'true';
+    });
+
+    // Context menu on the selected rows.
+    function closeMenu() {
+        var menu = document.querySelector('.contextNavHost');
+        if (menu) menu.remove();
+    }
+
+    document.addEventListener('contextmenu', function (event) {
+        var row = event.target.closest('.register__rows tr[data-id]');
+        closeMenu();
+        if (!row) return;
+        event.preventDefault();
+        if (!row.classList.contains('register__row--selected') && Number(row.dataset.id) > 0) {
+            row.parentElement.querySelectorAll('.register__row--selected').forEach(function (other) { other.classList.remove('register__row--selected'); });
+            row.classList.add('register__row--selected');
+        }
+        var ids = Array.prototype.map.call(row.parentElement.querySelectorAll('.register__row--selected'), function (selected) { return selected.dataset.id; });
+        var url = '/transactions/contextnav?ids=' + ids.join(',') + '&anchorId=' + row.dataset.id;
+        lm.request(url).then(function (response) {
+            if (response.status !== 200) return;
+            return response.text().then(function (html) {
+                var host = document.createElement('div');
+                host.className = 'contextNavHost';
+                host.style.left = event.clientX + 'px';
+                host.style.top = event.clientY + 'px';
+                host.innerHTML = html;
+                host.dataset.rowId = row.dataset.id;
+                document.body.appendChild(host);
+                var first = host.querySelector('button');
+                if (first) first.focus();
+            });
+        });
+    });
+
+    document.addEventListener('click', function (event) {
+        var menu = event.target.closest('.contextNavHost');
+        var action = event.target.closest('[data-context-action]');
+        closeMenu();
+        if (!menu || !action) return;
+        var row = document.querySelector('.register__rows tr[data-id="' + action.dataset.id + '"]');
+        if (!row) return;
+        if (action.dataset.contextAction === 'edit') {
+            lm.rowEditor.edit(row);
+        } else {
+            lm.rowEditor.insert('/transactions/insertrow?anchorId=' + action.dataset.id, null, row, true);
+        }
+    });
+
+    document.addEventListener('keydown', function (event) {
+        if (event.key === 'Escape') closeMenu();
+    });
+
+    // Sort and column filters replace the whole table.
+    document.addEventListener('click', function (event) {
+        var table = event.target.closest('.register');
+        if (!table) return;
+        if (event.target.closest('.register__sort')) {
+            lm.request('/transactions/sort', {}).then(function (response) { return response.text(); }).then(function (html) {
+                replaceTable(table, html);
+            });
+            return;
+        }
+        var button = event.target.closest('.register__filterButton');
+        var close = event.target.closest('.registerFilter__close');
+        if (close) close.closest('form').hidden = true;
+        if (!button) return;
+        table.querySelectorAll('.registerFilter').forEach(function (form) {
+            form.hidden = form.dataset.filterColumn !== button.dataset.filterColumn || !form.hidden;
+            if (form.hidden) return;
+            form.style.left = Math.min(button.closest('th').offsetLeft, table.clientWidth - form.offsetWidth) + 'px';
+            form.querySelector('input:not([type=hidden])').focus();
+        });
+    });
+
+    document.addEventListener('submit', function (event) {
+        var form = event.target;
+        if (!form.classList.contains('registerFilter')) return;
+        event.preventDefault();
+        event.stopPropagation();
+        var data = new FormData(form);
+        if (event.submitter && event.submitter.name) data.append(event.submitter.name, event.submitter.value);
+        var table = form.closest('.register');
+        lm.request('/transactions/filter', data).then(function (response) {
+            return response.text().then(function (html) {
+                if (response.ok) replaceTable(table, html);
+                else if (html) form.outerHTML = html;
+            });
+        });
+    }, true);
+
+    // Category inputs: the kind (category/split/transfer) follows the text, and the subcategory
+    // input offers the subcategories of the chosen category, or the accounts for a transfer.
+    function categoryChanged(input, openSplits) {
+        var scope = input.closest('[data-split-label]') || input.closest('form') || input.closest('tr');
+        var row = input.closest('tr');
+        var value = input.value.trim();
+        var kind = scope.dataset && value && value === scope.dataset.transferLabel ? 'transfer'
+            : scope.dataset && value && value === scope.dataset.splitLabel ? 'split' : 'category';
+        var kindInput = row.querySelector('[name$=CategoryKind]');
+        if (kindInput) kindInput.value = kind;
+        var sub = row.querySelector('.editRow__subCategory');
+        var list = kind === 'transfer' ? scope.querySelector('datalist[data-transfer]')
+            : Array.prototype.find.call(scope.querySelectorAll('datalist[data-category]'), function (candidate) {
+                return candidate.dataset.category.toLowerCase() === value.toLowerCase();
+            });
+        if (sub) sub.setAttribute('list', list ? list.id : '');
+        if (kind === 'split' && openSplits && row.classList.contains('editRow')) openSplitsFor(row);
+    }
+
+    document.addEventListener('change', function (event) {
+        if (event.target.classList && event.target.classList.contains('editRow__category')) categoryChanged(event.target, true);
+    });
+
+    document.addEventListener('lm:editrow', function (event) {
+        event.target.querySelectorAll('.editRow__category').forEach(function (input) { categoryChanged(input, false); });
+    });
+
+    // Import-rule suggestion for the row in edit.
+    document.addEventListener('click', function (event) {
+        var button = event.target.closest('.editRow__rules');
+        if (!button) return;
+        var row = button.closest('tr');
+        var get = function (name) { return row.querySelector('[name=' + name + ']'); };
+        var plain = get('CategoryKind').value === 'category';
+        lm.request('/importrules/apply', {
+            Purpose: get('Purpose').value, RecipientName: get('Recipient').value,
+            CategoryName: plain ? get('Category').value : '', SubCategoryName: plain ? get('SubCategory').value : '',
+            AllowCategory: plain, AllowTransfer: plain
+        }).then(function (response) { return response.json(); }).then(function (result) {
+            if (result.recipient) get('Recipient').value = result.recipient;
+            if (plain && result.category) {
+                get('Category').value = result.category;
+                get('SubCategory').value = result.subCategory || '';
+                categoryChanged(get('Category'), false);
+            }
+            row.dataset.dirty = 'true';
+        });
+    });
+
+    // Splits dialog: from a row in edit (the lines go back into its hidden Splits[i].* inputs), or
+    // for a saved split row (POST /transactions/savesplits, the returned row replaces it).
+    function openSplitsFor(row) {
+        splitsEditor = row;
+        lm.popup.open('/transactions/splitsdialog').then(function () { splitsEditor = null; });
+    }
+
+    document.addEventListener('click', function (event) {
+        var button = event.target.closest('.editRow__splits');
+        if (button) openSplitsFor(button.closest('tr'));
+    });
+
+    function parseAmount(text) {
+        text = (text || '').replace(/[\s'’]/g, '');
+        var comma = text.lastIndexOf(','), point = text.lastIndexOf('.');
+        if (comma > point) text = text.replace(/\./g, '').replace(',', '.');
+        else text = text.replace(/,/g, '');
+        return Math.abs(parseFloat(text)) || 0;
+    }
+
+    register.bindSplits = function (formId, popupId) {
+        var form = lm.popup.get(popupId).querySelector('#' + formId);
+        var lines = form.querySelector('.splitsDialog__lines');
+        var template = form.querySelector('.splitsDialog__template').innerHTML;
+        var editor = splitsEditor;
+
+        function renumber() {
+            Array.prototype.forEach.call(lines.rows, function (line, index) {
+                line.querySelectorAll('[name]').forEach(function (input) {
+                    input.name = input.name.replace(/^splits\[[^\]]*\]/, 'splits[' + index + ']');
+                });
+            });
+            var sum = 0;
+            lines.querySelectorAll('.splitsDialog__amount').forEach(function (input) { sum += parseAmount(input.value); });
+            var parent = parseAmount(form.querySelector('.splitsDialog__parent').value);
+            var sumOutput = form.querySelector('.splitsDialog__sum');
+            sumOutput.value = sum.toFixed(2);
+            sumOutput.classList.toggle('input--invalid', Math.abs(sum - parent) >= 0.005);
+        }
+
+        function addLine(values) {
+            lines.insertAdjacentHTML('beforeend', template.replace(/__index__/g, lines.rows.length));
+            var line = lines.rows[lines.rows.length - 1];
+            Object.keys(values || {}).forEach(function (field) {
+                line.querySelector('[data-split-field=' + field + ']').value = values[field];
+            });
+            return line;
+        }
+
+        if (editor) {
+            var amount = editor.querySelector('[name=Payment]').value || editor.querySelector('[name=Deposit]').value;
+            form.querySelector('.splitsDialog__parent').value = parseAmount(amount).toFixed(2);
+            var hidden = editor.querySelectorAll('.editRow__splitLines input[name$=".Category"]');
+            if (hidden.length) {
+                lines.innerHTML = '';
+                hidden.forEach(function (input) {
+                    var prefix = input.name.slice(0, -'Category'.length);
+                    var values = {};
+                    ['ID', 'Category', 'SubCategory', 'Amount', 'Purpose'].forEach(function (field) {
+                        values[field] = editor.querySelector('[name="' + prefix + field + '"]').value;
+                    });
+                    addLine(values);
+                });
+            }
+        }
+        form.querySelectorAll('.editRow__category').forEach(function (input) { categoryChanged(input, false); });
+        renumber();
+
+        form.querySelector('.splitsDialog__add').addEventListener('click', function () {
+            addLine().querySelector('input:not([type=hidden])').focus();
+            renumber();
+        });
+        lines.addEventListener('click', function (event) {
+            if (!event.target.closest('.splitsDialog__remove')) return;
+            event.target.closest('tr').remove();
+            renumber();
+            lm.form.markDirty(form);
+        });
+        lines.addEventListener('input', renumber);
+
+        form.addEventListener('submit', function (event) {
+            event.preventDefault();
+            event.stopPropagation();
+            if (editor) {
+                var target = editor.querySelector('.editRow__splitLines');
+                target.innerHTML = '';
+                Array.prototype.forEach.call(lines.rows, function (line, index) {
+                    line.querySelectorAll('[data-split-field]').forEach(function (input) {
+                        var hiddenInput = document.createElement('input');
+                        hiddenInput.type = 'hidden';
+                        hiddenInput.name = 'Splits[' + index + '].' + input.dataset.splitField;
+                        hiddenInput.value = input.value;
+                        target.appendChild(hiddenInput);
+                    });
+                });
+                editor.querySelector('[name=CategoryKind]').value = 'split';
+                editor.querySelector('[name=Category]').value = editor.dataset.splitLabel;
+                editor.querySelector('[name=SubCategory]').value = '';
+                editor.dataset.dirty = 'true';
+                lm.popup.close(popupId, 'ok');
+                return;
+            }
+            lm.request('/transactions/savesplits', new FormData(form)).then(function (response) {
+                if (!response.ok) return lm.handleReply(response, null, document.createElement('div'));
+                return response.text().then(function (html) {
+                    var id = form.dataset.transactionId;
+                    var old = document.querySelector('.register__rows tr[data-id="' + id + '"]');
+                    if (old) old.replaceWith(lm.rowEditor.parseRows(html)[0]);
+                    lm.popup.close(popupId, 'ok');
+                });
+            });
+        }, false);
+    };
+})();
+
 // ---- Payments, recipients, categories, import rules ---------------------------------------------
 (function () {
     'use strict';
