@@ -1148,13 +1148,8 @@
         });
     });
 
-    // The import rule list lives in the content or in a popup (data-popup-id); its parent takes a
-    // re-rendered list.
-    function reloadRules(list) {
-        var popupId = list.dataset.popupId;
-        return lm.load(popupId ? lm.withPopupId('/importrules', popupId) : '/importrules', list.parentElement);
-    }
-
+    // Import rules in the content or in a popup (data-popup-id): up/down re-renders the list, delete
+    // and import refresh the view, or in a popup the popup reloads its own list.
     document.addEventListener('click', function (event) {
         var button = event.target.closest('[data-rule-move], [data-rule-delete], [data-rule-import]');
         if (!button) return;
@@ -1170,7 +1165,7 @@
             ? lm.request('/importrules/delete', { ID: row.dataset.id, PopupID: popupId })
             : lm.request('/importrules/import?format=' + button.dataset.ruleImport + '&popupId=' + encodeURIComponent(popupId), {});
         reply.then(function (response) { return lm.handleReply(response, null); }).then(function () {
-            if (popupId) reloadRules(list);
+            if (popupId) lm.load(lm.withPopupId('/importrules', popupId), list.parentElement);
         });
     });
 
