@@ -74,6 +74,8 @@ public sealed class ScreensTests : IDisposable
         Assert.DoesNotContain(key, await _client.GetStringAsync("/payments"));
 
         var id = int.Parse(key.Split(':')[0]);
+        Assert.Contains("value=\"Landlord\"", await _client.GetStringAsync($"/payments/edit?id={id}"));
+        Assert.Equal(HttpStatusCode.OK, (await _client.GetAsync($"/payments/deletedialog?id={id}")).StatusCode);
         await Post("/payments/edit", Payment(id, "3:1", "false", "600"));
         Assert.Equal(-600m, _data.GetRecurringTransaction(id).Amount);
         await Post("/payments/delete", ("id", id.ToString()));
@@ -93,7 +95,9 @@ public sealed class ScreensTests : IDisposable
         Assert.Contains("fa-eye-slash", row);
         Assert.Equal("Baker", _data.GetPayee(bakery).Alias);
 
+        Assert.Contains("value=\"Baker\"", await _client.GetStringAsync($"/recipients/editrow?id={bakery}"));
         AddTransaction("Bakery", "Living");
+        Assert.Contains("Market", await _client.GetStringAsync($"/recipients/deletedialog?id={bakery}"));
         var uses = _data.CountPayeeUsages(bakery);
         await Post("/recipients/delete", ("ID", bakery.ToString()), ("MoveToPayeeID", market.ToString()));
         Assert.Null(_data.GetPayee(bakery));
@@ -114,12 +118,15 @@ public sealed class ScreensTests : IDisposable
         var sub = Find("Rent", true);
 
         await Post("/categories/save", ("ID", sub.ToString()), ("Name", "Garage"));
+        Assert.Contains("value=\"Garage\"", await _client.GetStringAsync($"/categories/editrow?id={sub}"));
+        Assert.Contains("Car", await _client.GetStringAsync($"/categories/movedialog?id={sub}"));
         Assert.Equal(HttpStatusCode.OK, (await Post("/categories/move", ("ID", sub.ToString()), ("ParentCategoryID", car.ToString()))).StatusCode);
         Assert.Equal(car, _data.GetCategory(sub).ParentCategoryID);
         Assert.Contains("Garage", await _client.GetStringAsync("/categories"));
 
         AddTransaction("Garage owner", "Car", "Garage");
         var uses = _data.CountCategoryUsages(sub);
+        Assert.Contains("Home", await _client.GetStringAsync($"/categories/deletedialog?id={sub}"));
         Assert.Equal(HttpStatusCode.OK, (await Post("/categories/delete", ("ID", sub.ToString()), ("MoveToCategoryID", home.ToString()))).StatusCode);
         Assert.Null(_data.GetCategory(sub));
         Assert.Equal(uses, _data.CountCategoryUsages(home));
@@ -139,6 +146,7 @@ public sealed class ScreensTests : IDisposable
         var ids = _data.GetImportRules().Select(rule => rule.ID).ToArray();
         await Post("/importrules/save", Rule(ids[0], "flat", "Landlord"));
         Assert.Equal("flat", _data.GetImportRule(ids[0]).SearchText);
+        Assert.Contains("value=\"flat\"", await _client.GetStringAsync($"/importrules/editrow?id={ids[0]}"));
 
         Assert.Contains("Bakery", await (await Post("/importrules/move", ("ID", ids[1].ToString()), ("Direction", "up"))).Content.ReadAsStringAsync());
         Assert.Equal(ids.Reverse(), _data.GetImportRules().Select(rule => rule.ID));
