@@ -956,11 +956,17 @@
         event.target.querySelectorAll('.editRow__category').forEach(function (input) { categoryChanged(input, false); });
     });
 
-    // Import-rule suggestion for the row in edit.
+    // Import-rule suggestion for the row in edit: from its Rules button, and once its purpose is typed.
     document.addEventListener('click', function (event) {
         var button = event.target.closest('.editRow__rules');
-        if (!button) return;
-        var row = button.closest('tr');
+        if (button) applyRules(button.closest('tr'));
+    });
+    document.addEventListener('change', function (event) {
+        var row = event.target.name === 'Purpose' && event.target.closest('tr');
+        if (row && row.querySelector('.editRow__rules')) applyRules(row);
+    });
+
+    function applyRules(row) {
         var get = function (name) { return row.querySelector('[name=' + name + ']'); };
         var plain = get('CategoryKind').value === 'category';
         lm.request('/importrules/apply', {
@@ -976,7 +982,7 @@
             }
             row.dataset.dirty = 'true';
         });
-    });
+    }
 
     // Splits dialog: from a row in edit (the lines go back into its hidden Splits[i].* inputs), or
     // for a saved split row (POST /transactions/savesplits, the returned row replaces it).
