@@ -3,16 +3,11 @@ namespace LorsaLio.LocalMoney.Features.Data.Import;
 /// <summary>
 /// Reads a camt.053 statement into the one current preview and imports the ticked rows.
 /// </summary>
-/// <remarks>
-/// The preview belongs to the document it was read for: once another document is open, GetPreview returns
-/// null, so an account with the same ID in that document cannot receive its rows.
-/// </remarks>
 public class BankStatementImportService : IBankStatementImportService
 {
     private readonly IDataService _dataService;
     private readonly object _lock = new();
     private BankImportPreview? _preview;
-    private string? _previewDocumentPath;
 
     public BankStatementImportService(IDataService dataService)
     {
@@ -45,10 +40,7 @@ public class BankStatementImportService : IBankStatementImportService
         };
 
         lock (_lock)
-        {
             _preview = preview;
-            _previewDocumentPath = _dataService.CurrentPath;
-        }
 
         return preview;
     }
@@ -56,7 +48,7 @@ public class BankStatementImportService : IBankStatementImportService
     public BankImportPreview? GetPreview()
     {
         lock (_lock)
-            return string.Equals(_previewDocumentPath, _dataService.CurrentPath, StringComparison.OrdinalIgnoreCase) ? _preview : null;
+            return _preview;
     }
 
     public void ClearPreview()
