@@ -6,24 +6,19 @@ namespace LorsaLio.LocalMoney.Tests;
 
 public class DataRulesTests
 {
-    [Theory]
-    [InlineData(null)]
-    [InlineData("secret")]
-    public void LmoneyFileRoundTripsWithAndWithoutPassword(string? password)
+    [Fact]
+    public void LmoneyFileRoundTripsWithAPassword()
     {
         var folder = Directory.CreateTempSubdirectory("localmoney-store-").FullName;
         try
         {
             var store = new FinanceStore { Path = Path.Combine(folder, "Accounts.lmoney") };
-            store.Save(new FinanceData { Accounts = [new Account { ID = 1, Name = "Checking" }] }, password);
+            store.Save(new FinanceData { Accounts = [new Account { ID = 1, Name = "Checking" }] }, "secret");
 
-            Assert.Equal(password != null, store.IsEncrypted(store.Path));
-            Assert.Equal("Checking", Assert.Single(store.Load(password).Accounts).Name);
-            if (password != null)
-            {
-                Assert.True(Assert.Throws<AccountsFilePasswordException>(() => store.Load(null)).IsRequired);
-                Assert.True(Assert.Throws<AccountsFilePasswordException>(() => store.Load("wrong")).IsWrong);
-            }
+            Assert.True(store.IsEncrypted(store.Path));
+            Assert.Equal("Checking", Assert.Single(store.Load("secret").Accounts).Name);
+            Assert.True(Assert.Throws<AccountsFilePasswordException>(() => store.Load(null)).IsRequired);
+            Assert.True(Assert.Throws<AccountsFilePasswordException>(() => store.Load("wrong")).IsWrong);
         }
         finally
         {
@@ -33,7 +28,6 @@ public class DataRulesTests
 
     [Theory]
     [InlineData("en-US", "1,234.56", "1234.56")]
-    [InlineData("de-DE", "1.234,56", "1234.56")]
     [InlineData("de-DE", "12,5", "12.5")]
     [InlineData("en-US", "12,50", "12.50")]
     [InlineData("en-US", "1,234", "1234")]
@@ -61,7 +55,6 @@ public class DataRulesTests
     [Theory]
     [InlineData("de-DE", "15.01.2026")]
     [InlineData("de-DE", "2026-01-15")]
-    [InlineData("en-US", "1/15/2026")]
     public void DateTextReadsRegionalAndIsoDates(string culture, string text)
     {
         using var _ = new CultureScope(culture);

@@ -65,8 +65,29 @@ public class DocumentTests
     /// </summary>
     internal static async Task AddAccount(HttpClient client, string name, string initialAmount = "")
     {
-        var reply = await client.PostAsync("/accounts/edit", Form(("ID", "0"), ("Name", name), ("InitialAmount", initialAmount), ("Button", "saveClose")));
+        var reply = await client.PostAsync("/accounts/edit", Form(("ID", "0"), ("Name", name), ("InitialAmount", initialAmount), ("Button", "saveAndClose")));
         Assert.Equal(HttpStatusCode.OK, reply.StatusCode);
+    }
+
+    /// <summary>
+    /// A new document with the accounts Savings and Checking (100, current) and the expenditure category Food.
+    /// </summary>
+    internal static async Task<IDataService> Prepare(AppFactory app, HttpClient client)
+    {
+        await NewDocument(app, client);
+        await AddAccount(client, "Savings");
+        await AddAccount(client, "Checking", "100");
+        await client.PostAsync("/categories/createfromentry", Form(("Name", "Food")));
+        return app.Services.GetRequiredService<IDataService>();
+    }
+
+    /// <summary>
+    /// Opens the new row of the register and saves it; the reply renders the saved row.
+    /// </summary>
+    internal static async Task<HttpResponseMessage> Enter(HttpClient client, params (string Key, string Value)[] fields)
+    {
+        await client.GetAsync("/transactions/editrow?id=0");
+        return await client.PostAsync("/transactions/save", Form([("ID", "0"), .. fields]));
     }
 
     internal static FormUrlEncodedContent Form(params (string Key, string Value)[] fields) =>

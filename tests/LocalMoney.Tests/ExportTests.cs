@@ -46,9 +46,9 @@ public class ExportTests
     {
         using var app = new AppFactory();
         var client = app.CreateGatedClient();
-        var data = await DocumentWithEnergy(app, client);
+        var data = await Prepare(app, client);
         Assert.True(data.TrySavePayee(new PayeeEdit { Name = "ACME Energy" }, out _, out _, out _));
-        Assert.True(data.TrySaveImportRule(new ImportRuleEdit { SourceKind = ImportRuleSourceKind.Purpose, SearchText = "Invoice", DestinationKind = ImportRuleDestinationKind.Category, DestinationCategory = "Energy" }, out _, out _, out _));
+        Assert.True(data.TrySaveImportRule(new ImportRuleEdit { SourceKind = ImportRuleSourceKind.Purpose, SearchText = "Invoice", DestinationKind = ImportRuleDestinationKind.Category, DestinationCategory = "Food" }, out _, out _, out _));
         Assert.True(data.TrySaveImportRule(new ImportRuleEdit { SourceKind = ImportRuleSourceKind.StatementName, SearchText = "ACME", DestinationKind = ImportRuleDestinationKind.Recipient, DestinationRecipient = "ACME Energy" }, out _, out _, out _));
         var rules = Describe(data.GetImportRules());
 
@@ -67,24 +67,16 @@ public class ExportTests
     {
         using var app = new AppFactory();
         var client = app.CreateGatedClient();
-        var data = await DocumentWithEnergy(app, client);
-        var energy = data.GetCategoryListRows().Single(row => row.Name == "Energy").ID;
+        var data = await Prepare(app, client);
+        var food = data.GetCategoryListRows().Single(row => row.Name == "Food").ID;
         var path = Path.Combine(app.Home, "rules.csv");
         File.WriteAllText(path, "SortOrder;SourceKind;DestinationKind;SearchText;SourceCategoryID;SourcePayeeID;DestinationCategoryID;DestinationPayeeID;DestinationAccountID\n" +
-            $"1;Purpose;Category;Invoice;;;{energy};;\n2;Purpose;Category;Rent;;;999;;\n");
+            $"1;Purpose;Category;Invoice;;;{food};;\n2;Purpose;Category;Rent;;;999;;\n");
 
         app.Dialogs.Paths.Enqueue(path);
         await client.GetAsync("/importrules/import?format=csv");
         Assert.Contains(app.Services.GetRequiredService<IMultiLanguageService>().GetValue("importRules/import/categoryUnknown", "3"), BankImportTests.StatusMessages());
         Assert.Empty(data.GetImportRules());
-    }
-
-    private static async Task<IDataService> DocumentWithEnergy(AppFactory app, HttpClient client)
-    {
-        var data = app.Services.GetRequiredService<IDataService>();
-        await NewDocument(app, client);
-        Assert.True(data.TrySaveCategory(new CategoryEdit { Name = "Energy" }, out _, out _, out _));
-        return data;
     }
 
     private static decimal Number(string text) => decimal.Parse(text, CultureInfo.InvariantCulture);

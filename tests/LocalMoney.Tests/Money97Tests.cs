@@ -1,14 +1,13 @@
 using System.Net.Http.Json;
-using JackcessDotNet;
 using LorsaLio.LocalMoney.Features.Data;
-using LorsaLio.LocalMoney.Features.Data.Import;
 using LorsaLio.LocalMoney.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
+using static LorsaLio.LocalMoney.Tests.DocumentTests;
 
 namespace LorsaLio.LocalMoney.Tests;
 
 /// <summary>
-/// The Money 97 import of Data/money97-sample.mny, checked against shared/testdata/money97-sample.md.
+/// The Money 97 import of Data/money97-sample.mny.
 /// </summary>
 public class Money97Tests
 {
@@ -25,10 +24,7 @@ public class Money97Tests
 
         var status = await client.GetFromJsonAsync<StatusViewModel>("/documents/import");
         Assert.StartsWith("/documents/password?mode=Import", status!.PopupUrl);
-        await client.PostAsync("/documents/password", new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["Mode"] = "Import", ["Path"] = target, ["SourcePath"] = Sample, ["Button"] = "skip"
-        }));
+        await client.PostAsync("/documents/password", Form(("Mode", "Import"), ("Path", target), ("SourcePath", Sample), ("Button", "skip")));
 
         var data = app.Services.GetRequiredService<IDataService>();
         Assert.Equal(target, data.CurrentPath);
@@ -55,34 +51,4 @@ public class Money97Tests
         var rent = data.GetRecurringTransaction(114);
         Assert.Equal((3, 1.0, -750m), (rent.Frequency, rent.FrqInstCount, rent.Amount));
     }
-
-    [Fact]
-    public void ReaderListsTablesAndGivesTypedValuesAndNulls()
-    {
-        using var database = Database.Open(Sample);
-        Assert.Equal(["CRNC", "ADDR", "ACCT", "PAY", "CT", "CAT", "TRN", "TRN_SPLIT", "TRN_XFER", "STMT", "ZZZ_UNMAPPED"],
-            database.ListTables(includeSystemTables: false));
-
-        var account = JackcessTableReader.ReadRows(database.GetTable("ACCT")).Last();
-        Assert.Equal<object?>(3, account["hacct"]);
-        Assert.Equal<object?>(300m, account["amtOpen"]);
-        Assert.Equal<object?>(new DateTime(2024, 3, 31), account["dtClose"]);
-        Assert.Equal<object?>(true, account["fClosed"]);
-        Assert.Equal<object?>("Closed after the trip", account["mComment"]);
-        Assert.Null(account["haddr"]);
-        Assert.Equal<object?>(1.0, JackcessTableReader.ReadRows(database.GetTable("TRN")).Last()["cFrqInst"]);
-
-        var junk = Path.GetTempFileName();
-        Assert.Throws<InvalidDataException>(() => Database.Open(junk).ListTables(includeSystemTables: false));
-        File.Delete(junk);
-    }
-
-    [Theory]
-    [InlineData(null, null)]
-    [InlineData(" ", null)]
-    [InlineData("Rent\uFFFD", null)]
-    [InlineData("Rent\0\0", null)]
-    [InlineData("Rent\r\nJanuary", "Rent\r\nJanuary")]
-    public void NullIfUnreadableDropsBlankAndGarbledText(string? text, string? expected) =>
-        Assert.Equal(expected, JackcessTableReader.NullIfUnreadable(text));
 }

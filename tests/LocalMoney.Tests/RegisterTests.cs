@@ -19,7 +19,7 @@ public class RegisterTests
 
         await AddAccount(client, "Checking", "100");
         var id = Assert.Single(data.Accounts).ID;
-        await client.PostAsync("/accounts/edit", Form(("ID", id.ToString()), ("Name", "Giro"), ("Button", "saveClose")));
+        await client.PostAsync("/accounts/edit", Form(("ID", id.ToString()), ("Name", "Giro"), ("Button", "saveAndClose")));
         Assert.Equal("Giro", data.GetAccount(id)!.Name);
         Assert.Equal(100m, data.GetAccount(id)!.InitialAmount);
 
@@ -94,27 +94,6 @@ public class RegisterTests
 
         Assert.Equal(HttpStatusCode.OK, (await client.PostAsync("/transactions/delete", Form(("ids", ids[0].ToString())))).StatusCode);
         Assert.Empty(Register(data, "Checking"));
-    }
-
-    /// <summary>
-    /// A new document with the accounts Savings and Checking (100, current) and the expenditure category Food.
-    /// </summary>
-    private static async Task<IDataService> Prepare(AppFactory app, HttpClient client)
-    {
-        await NewDocument(app, client);
-        await AddAccount(client, "Savings");
-        await AddAccount(client, "Checking", "100");
-        await client.PostAsync("/categories/createfromentry", Form(("Name", "Food")));
-        return app.Services.GetRequiredService<IDataService>();
-    }
-
-    /// <summary>
-    /// Opens the new row of the register and saves it; the reply renders the row view, so only the effect counts.
-    /// </summary>
-    private static async Task<HttpResponseMessage> Enter(HttpClient client, params (string Key, string Value)[] fields)
-    {
-        await client.GetAsync("/transactions/editrow?id=0");
-        return await client.PostAsync("/transactions/save", Form([("ID", "0"), .. fields]));
     }
 
     private static List<Features.Data.Entities.Transaction> Register(IDataService data, string account) =>

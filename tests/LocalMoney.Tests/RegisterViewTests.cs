@@ -10,21 +10,10 @@ namespace LorsaLio.LocalMoney.Tests;
 /// </summary>
 public class RegisterViewTests
 {
-    private static async Task<HttpClient> Prepare(AppFactory app)
-    {
-        var client = app.CreateGatedClient();
-        await NewDocument(app, client);
-        await AddAccount(client, "Checking", "100");
-        await client.PostAsync("/categories/createfromentry", Form(("Name", "Food")));
-        return client;
-    }
-
     /// <summary>Enters a row in the new row of the register; returns the saved row's id.</summary>
-    private static async Task<int> Enter(HttpClient client, params (string, string)[] fields)
+    private static async Task<int> EnterRow(HttpClient client, params (string, string)[] fields)
     {
-        await client.GetAsync("/transactions/editrow?id=0");
-        var reply = await client.PostAsync("/transactions/save", Form([("ID", "0"), .. fields]));
-        var row = await reply.Content.ReadAsStringAsync();
+        var row = await (await Enter(client, fields)).Content.ReadAsStringAsync();
         return int.Parse(Regex.Match(row, "data-id=\"(\\d+)\"").Groups[1].Value);
     }
 
@@ -32,7 +21,8 @@ public class RegisterViewTests
     public async Task AccountEditMarksTheInvalidAmount()
     {
         using var app = new AppFactory();
-        var client = await Prepare(app);
+        var client = app.CreateGatedClient();
+        await Prepare(app, client);
 
         var reply = await client.PostAsync("/accounts/edit", Form(("ID", "0"), ("Name", "Cash"), ("InitialAmount", "1x"), ("Button", "saveAndClose")));
         var html = await reply.Content.ReadAsStringAsync();
@@ -45,9 +35,10 @@ public class RegisterViewTests
     public async Task RegisterRendersRowsBalancesPagingEditRowAndMenu()
     {
         using var app = new AppFactory();
-        var client = await Prepare(app);
-        var first = await Enter(client, ("Date", "2026-01-02"), ("Category", "Food"), ("Payment", "10"));
-        var second = await Enter(client, ("Date", "2026-01-03"), ("Category", "Food"), ("Payment", "2.50"));
+        var client = app.CreateGatedClient();
+        await Prepare(app, client);
+        var first = await EnterRow(client, ("Date", "2026-01-02"), ("Category", "Food"), ("Payment", "10"));
+        var second = await EnterRow(client, ("Date", "2026-01-03"), ("Category", "Food"), ("Payment", "2.50"));
 
         var index = await client.GetStringAsync("/transactions");
         Assert.Contains("accountSelector--current", index);
@@ -75,21 +66,23 @@ public class RegisterViewTests
     public async Task SplitsDialogShowsTheSavedLines()
     {
         using var app = new AppFactory();
-        var client = await Prepare(app);
-        var id = await Enter(client, ("Date", "2026-01-02"), ("Payment", "30"), ("CategoryKind", "split"),
+        var client = app.CreateGatedClient();
+        await Prepare(app, client);
+        var id = await EnterRow(client, ("Date", "2026-01-02"), ("Payment", "30"), ("CategoryKind", "split"),
             ("Splits[0].Category", "Food"), ("Splits[0].Amount", "20"), ("Splits[1].Category", "Food"), ("Splits[1].Amount", "10"));
 
         var dialog = await client.GetStringAsync($"/transactions/splitsdialog?popupId=p&transactionId={id}");
 
         Assert.Equal(3, Regex.Matches(dialog, "class=\"splitsDialog__line\"").Count);
-        Assert.Contains("data-parent-amount=\"30.00\"", dialog);
+        Assert.Contains("class=\"splitsDialog__parent\">30.00<", dialog);
     }
 
     [Fact]
     public async Task ImportPreviewListsTheStatementAndPostsItsRowsBackByIndex()
     {
         using var app = new AppFactory();
-        var client = await Prepare(app);
+        var client = app.CreateGatedClient();
+        await Prepare(app, client);
         app.Dialogs.Paths.Enqueue(Path.Combine(AppContext.BaseDirectory, "Data", "register-statement.xml"));
         Assert.Contains("/transactions/importpreview", await client.GetStringAsync("/transactions/import"));
 

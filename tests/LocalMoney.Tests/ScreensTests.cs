@@ -2,6 +2,7 @@ using System.Net;
 using System.Text.RegularExpressions;
 using LorsaLio.LocalMoney.Features.Data;
 using Microsoft.Extensions.DependencyInjection;
+using static LorsaLio.LocalMoney.Tests.DocumentTests;
 
 namespace LorsaLio.LocalMoney.Tests;
 
@@ -30,7 +31,7 @@ public sealed class ScreensTests : IDisposable
     public void Dispose() => _app.Dispose();
 
     private Task<HttpResponseMessage> Post(string url, params (string Name, string Value)[] fields) =>
-        _client.PostAsync(url, new FormUrlEncodedContent(fields.Select(f => KeyValuePair.Create(f.Name, f.Value))));
+        _client.PostAsync(url, Form(fields));
 
     private static string InvalidField(HttpResponseMessage reply)
     {
@@ -75,7 +76,7 @@ public sealed class ScreensTests : IDisposable
 
         var id = int.Parse(key.Split(':')[0]);
         Assert.Contains("value=\"Landlord\"", await _client.GetStringAsync($"/payments/edit?id={id}"));
-        Assert.Equal(HttpStatusCode.OK, (await _client.GetAsync($"/payments/deletedialog?id={id}")).StatusCode);
+        Assert.Contains("Delete this recurring payment?", await _client.GetStringAsync($"/payments/deletedialog?id={id}"));
         await Post("/payments/edit", Payment(id, "3:1", "false", "600"));
         Assert.Equal(-600m, _data.GetRecurringTransaction(id).Amount);
         await Post("/payments/delete", ("id", id.ToString()));
@@ -99,6 +100,7 @@ public sealed class ScreensTests : IDisposable
         AddTransaction("Bakery", "Living");
         Assert.Contains("Market", await _client.GetStringAsync($"/recipients/deletedialog?id={bakery}"));
         var uses = _data.CountPayeeUsages(bakery);
+        Assert.True(uses > 0);
         await Post("/recipients/delete", ("ID", bakery.ToString()), ("MoveToPayeeID", market.ToString()));
         Assert.Null(_data.GetPayee(bakery));
         Assert.Equal(uses, _data.CountPayeeUsages(market));
@@ -126,6 +128,7 @@ public sealed class ScreensTests : IDisposable
 
         AddTransaction("Garage owner", "Car", "Garage");
         var uses = _data.CountCategoryUsages(sub);
+        Assert.True(uses > 0);
         Assert.Contains("Home", await _client.GetStringAsync($"/categories/deletedialog?id={sub}"));
         Assert.Equal(HttpStatusCode.OK, (await Post("/categories/delete", ("ID", sub.ToString()), ("MoveToCategoryID", home.ToString()))).StatusCode);
         Assert.Null(_data.GetCategory(sub));

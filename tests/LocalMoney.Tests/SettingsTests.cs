@@ -18,7 +18,7 @@ public class SettingsTests
         await NewDocument(app, client);
         var euro = data.Currencies.Single(currency => currency.IsoCode == "EUR").ID;
 
-        var reply = await client.PostAsync("/settings/index", Form(("Tab", "currencies"), ("Button", "saveClose"), ("RecentDocumentLimit", "5"),
+        var reply = await client.PostAsync("/settings/index", Form(("Tab", "currencies"), ("Button", "saveAndClose"), ("RecentDocumentLimit", "5"),
             ("Currencies[0].ID", euro.ToString()), ("Currencies[0].Name", "Euro (€)"), ("Currencies[0].IsoCode", "eur"),
             ("Currencies[1].ID", "0"), ("Currencies[1].Name", "Bitcoin"), ("Currencies[1].IsoCode", "XBT"),
             ("RecipientRequired", "true"), ("BackupOnExit", "true"), ("BackupPath", "copies/Budget-copy")));

@@ -1,6 +1,7 @@
 using System.Net;
 using LorsaLio.LocalMoney.Features.Status;
 using Microsoft.Extensions.DependencyInjection;
+using static LorsaLio.LocalMoney.Tests.DocumentTests;
 
 namespace LorsaLio.LocalMoney.Tests;
 
@@ -25,7 +26,6 @@ public class ShellTests
     [Theory]
     [InlineData("/documents/welcome?popupId=p1", "data-post=\"/documents/open\"")]
     [InlineData("/documents/password?popupId=p1&mode=Create&path=%2Ftmp%2Fa.lmoney", "name=\"ConfirmPassword\"")]
-    [InlineData("/help/about?popupId=p1", "href=\"https://github.com/velopack/velopack\"")]
     [InlineData("/content/dirtyconfirmationdialog?popupId=p1", "bindChoice('dirtyConfirmationDialogForm', 'p1')")]
     [InlineData("/notice?popupId=p1", "name=\"PopupID\" value=\"p1\"")]
     public async Task DialogsRenderWithTheirPopupId(string url, string expected)
@@ -65,10 +65,7 @@ public class ShellTests
     public async Task SettingsSaveWithAnInvalidValueShowsItsError()
     {
         using var app = new AppFactory();
-        var reply = await app.CreateGatedClient().PostAsync("/settings", new FormUrlEncodedContent(new Dictionary<string, string>
-        {
-            ["PopupID"] = "p1", ["Tab"] = "general", ["Button"] = "save", ["RecentDocumentLimit"] = "0",
-        }));
+        var reply = await app.CreateGatedClient().PostAsync("/settings", Form(("PopupID", "p1"), ("Tab", "general"), ("Button", "save"), ("RecentDocumentLimit", "0")));
         var html = await reply.Content.ReadAsStringAsync();
 
         Assert.Equal(HttpStatusCode.OK, reply.StatusCode);

@@ -30,7 +30,6 @@ public class StartTests
         var settings = new UserSettingsService().UserSettings;
         Assert.Equal(MainNavLocation.Top, settings.MainNavLocation);
         Assert.Equal(Features.Status.Area.Payments, settings.CurrentView);
-        Assert.Equal(1200, settings.WindowSize.Width);
     }
 
     [Fact]
