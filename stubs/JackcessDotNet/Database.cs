@@ -78,21 +78,20 @@ public sealed class Database : IDisposable
 public sealed class Table : IEnumerable<IDictionary<string, object?>>
 {
     private readonly string _path;
+    private readonly string _name;
     private readonly IReadOnlyDictionary<string, string> _columnTypes;
 
     internal Table(string path, string name, IReadOnlyDictionary<string, string> columnTypes)
     {
         _path = path;
-        Name = name;
+        _name = name;
         _columnTypes = columnTypes;
     }
-
-    public string Name { get; }
 
     public IEnumerator<IDictionary<string, object?>> GetEnumerator()
     {
         // mdb-json writes one object per row and leaves out the null columns.
-        foreach (var line in Database.Lines(Database.Run("mdb-json", "-T", "%Y-%m-%dT%H:%M:%S", _path, Name)))
+        foreach (var line in Database.Lines(Database.Run("mdb-json", "-T", "%Y-%m-%dT%H:%M:%S", _path, _name)))
         {
             using var json = JsonDocument.Parse(line);
             var row = _columnTypes.Keys.ToDictionary(column => column, _ => (object?)null);

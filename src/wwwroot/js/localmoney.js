@@ -127,7 +127,7 @@
         });
     }
 
-    // ---- Replies (frontend.md §2.5) ---------------------------------------------------------
+    // ---- Replies -----------------------------------------------------------------------------
 
     /**
      * Handles a reply to an action or form post. JSON status: processed, and a 2xx closes the
@@ -310,7 +310,7 @@
 
     // ---- Action attributes, cancel, links, Escape ---------------------------------------------
     // data-post="/url" POSTs and hands the reply to handleReply; data-get does the same by GET;
-    // data-popup="/url" opens a popup; data-load="/url" loads HTML into #content (or data-target).
+    // data-popup="/url" opens a popup; data-load="/url" loads HTML into #content.
     // Outside a popup, a dirty form in #content is confirmed first. External links go through
     // /help/openwebsite; .button--cancel in a popup cancels it (with the dirty check).
 
@@ -339,7 +339,7 @@
             if (action.dataset.popup) {
                 lm.popup.open(action.dataset.popup);
             } else if (action.dataset.load) {
-                lm.load(action.dataset.load, action.dataset.target ? document.querySelector(action.dataset.target) : content);
+                lm.load(action.dataset.load, content);
             } else {
                 lm.request(action.dataset.post || action.dataset.get, action.dataset.post ? {} : null).then(function (response) {
                     return lm.handleReply(response, null);
@@ -437,14 +437,14 @@
             });
         });
 
-        form.querySelector('.settingsCurrencies__add').addEventListener('click', function () {
+        if (rows) form.querySelector('.settingsCurrencies__add').addEventListener('click', function () {
             var html = form.querySelector('.settingsCurrencies__template').innerHTML;
             rows.insertAdjacentHTML('beforeend', html.replace(/__index__/g, rows.children.length));
             renumber();
             rows.lastElementChild.querySelector('input:not([type=hidden])').focus();
         });
 
-        rows.addEventListener('click', function (event) {
+        if (rows) rows.addEventListener('click', function (event) {
             var remove = event.target.closest('.settingsCurrencies__remove');
             if (!remove) return;
             remove.closest('.settingsCurrencies__row').remove();
@@ -483,7 +483,7 @@
     };
 })();
 
-// ---- Row editors (frontend.md §7 point 6) ------------------------------------------------------
+// ---- Row editors -------------------------------------------------------------------------------
 // One routine for every table whose rows swap into an editor row. Usage: the element around the
 // rows (e.g. the <tbody>) carries data-row-editor="/base" (routes /base/editrow?id=, /base/row?id=,
 // /base/save) and optionally data-edit-on="dblclick" (default click; a row with data-id="0" always
@@ -491,12 +491,13 @@
 // (posted as form fields) and the buttons [data-row-save] and [data-row-cancel]; Enter saves, Escape
 // cancels. A button [data-row-insert="url"] opens a new editor from url after its own row (or at the
 // end of the rows when it sits outside them). Replies: a row swaps in (after saving a blank row with
-// data-id="0", a fresh one from /base/row?id=0 goes to the same end); cancel with 204/404 removes the
-// row; 400 with X-Row-Invalid-Field marks [name=Field] or [data-field=Field]; X-Register-Confirm asks
-// (ConfirmPayee) and resubmits with CreatePayee=true; an unknown Category/SubCategory asks
-// (Categories/ConfirmNewDialog), creates it (/categories/createfromentry) and resubmits; 409 focuses
-// the editor named by X-Register-Edit-Id; X-Register-Refresh fires "lm:rowrefresh" (detail.id) on the
-// rows' element, and every saved row fires "lm:rowsaved". By script: lm.rowEditor.edit(row[, url]),
+// data-id="0", a fresh one from /base/row?id=0 goes to the same end); cancel removes an inserted row,
+// or the row when /base/row answers 204/404; 400 with X-Row-Invalid-Field marks [name=Field] or
+// [data-field=Field]; X-Register-Confirm asks (ConfirmPayee) and resubmits with CreatePayee=true; an
+// unknown Category/SubCategory asks (Categories/ConfirmNewDialog), creates it
+// (/categories/createfromentry) and resubmits; 409 focuses the editor named by X-Register-Edit-Id;
+// X-Register-Refresh fires "lm:rowrefresh" (detail.id) on the rows' element, and every saved row
+// fires "lm:rowsaved" (detail.blank for a saved blank row). By script: lm.rowEditor.edit(row[, url]),
 // .insert(url, container, row, before), .save(row), .cancel(row), .parseRows(html).
 (function () {
     'use strict';
@@ -594,8 +595,12 @@
         var ask = row.dataset.dirty ? lm.form.confirmDiscard() : Promise.resolve(true);
         return ask.then(function (discard) {
             if (!discard) return false;
+            if (row.dataset.inserted) {
+                row.remove();
+                return true;
+            }
             return lm.request(container.dataset.rowEditor + '/row?id=' + row.dataset.id).then(function (response) {
-                if (!response.ok || response.status === 204 || row.dataset.inserted) {
+                if (!response.ok || response.status === 204) {
                     row.remove();
                     return true;
                 }
@@ -671,7 +676,7 @@
             return response.text().then(function (html) {
                 var saved = editor.parseRows(html)[0];
                 row.replaceWith(saved);
-                saved.dispatchEvent(new CustomEvent('lm:rowsaved', { bubbles: true }));
+                saved.dispatchEvent(new CustomEvent('lm:rowsaved', { bubbles: true, detail: { blank: !!row.dataset.blank } }));
                 if (refresh) {
                     container.dispatchEvent(new CustomEvent('lm:rowrefresh', { bubbles: true, detail: { id: refresh } }));
                 } else if (row.dataset.blank) {
@@ -734,8 +739,8 @@
     document.addEventListener('change', onInput);
 })();
 
-// ---- Register (frontend.md §7 point 7) -------------------------------------------------------
-// Infinite loading both ways (§2.7), row selection and the context menu, column filters, sort,
+// ---- Register --------------------------------------------------------------------------------
+// Infinite loading both ways, row selection and the context menu, column filters, sort,
 // the category kind and lists of category inputs, the splits dialog and the import-rule button.
 (function () {
     'use strict';
@@ -763,6 +768,8 @@
 
     // Balances change with every saved row: reload the account selectors.
     document.addEventListener('lm:rowsaved', function (event) {
+        var table = event.target.closest('.register');
+        if (table && event.detail.blank) table.dataset.total = Number(table.dataset.total) + 1;
         var selectors = event.target.closest('.register') && document.querySelector('.accountSelectors');
         if (!selectors) return;
         lm.request('/transactions/accountselectors').then(function (response) { return response.text(); }).then(function (html) {
@@ -865,7 +872,6 @@
                 host.style.left = event.clientX + 'px';
                 host.style.top = event.clientY + 'px';
                 host.innerHTML = html;
-                host.dataset.rowId = row.dataset.id;
                 document.body.appendChild(host);
                 var first = host.querySelector('button');
                 if (first) first.focus();
@@ -1129,6 +1135,7 @@
             return lm.handleReply(response, popupId).then(function () {
                 var again = lm.popup.get(popupId) && lm.popup.get(popupId).querySelector('.paymentEditForm');
                 if (!again || again === form) return;
+                if (again.querySelector('.dialogForm__error, .input--invalid')) lm.form.markDirty(again);
                 again.elements.CreatePayee.value = data.get('CreatePayee');
                 return lm.rowEditor.confirmCategory(again, again.dataset.invalidField).then(function (created) {
                     if (created) return savePayment(again, button);
