@@ -770,7 +770,7 @@
     document.addEventListener('lm:rowsaved', function (event) {
         var table = event.target.closest('.register');
         if (table && event.detail.blank) table.dataset.total = Number(table.dataset.total) + 1;
-        var selectors = event.target.closest('.register') && document.querySelector('.accountSelectors');
+        var selectors = table && document.querySelector('.accountSelectors');
         if (!selectors) return;
         lm.request('/transactions/accountselectors').then(function (response) { return response.text(); }).then(function (html) {
             selectors.outerHTML = html;
