@@ -187,7 +187,8 @@ public class SettingsController : Controller
     {
         string invalidField = null;
         // The error key decides which field is highlighted and which tab opens: backup errors go
-        // to the document tab, and limit errors go to the general tab.
+        // to the document tab, limit errors to the general tab, and currency errors to the
+        // currencies tab.
         if (string.Equals(errorKey, "settings/validation/recentDocumentLimit", StringComparison.Ordinal))
         {
             invalidField = "RecentDocumentLimit";
@@ -203,10 +204,14 @@ public class SettingsController : Controller
         else if (!string.IsNullOrEmpty(errorKey) && errorKey.IndexOf("currencyCode", StringComparison.OrdinalIgnoreCase) >= 0)
         {
             invalidField = "IsoCode";
+            if (form != null)
+                form.Tab = "currencies";
         }
         else if (!string.IsNullOrEmpty(errorKey))
         {
             invalidField = "Name";
+            if (form != null)
+                form.Tab = "currencies";
         }
         // form.PopupID is read without a null check, so callers must pass a form; the only callers
         // pass it from Index after it has been defaulted.

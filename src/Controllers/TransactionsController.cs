@@ -871,7 +871,7 @@ namespace LorsaLio.LocalMoney.Controllers
                 // A skip past the end, which happens after rows were deleted or filtered out, is
                 // pulled back so the restored window shows the last pageTake rows and not an empty
                 // page.
-                if (pageSkip > total)
+                if (pageSkip >= total)
                     pageSkip = Math.Max(0, total - pageTake);
             }
 

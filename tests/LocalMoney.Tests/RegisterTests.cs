@@ -42,6 +42,10 @@ public class RegisterTests
             ("Splits[0].Category", "Food"), ("Splits[0].Amount", "15"), ("Splits[1].Category", "Food"), ("Splits[1].SubCategory", "Groceries"), ("Splits[1].Amount", "5"));
         await Enter(client, ("Date", "2026-01-12"), ("CategoryKind", "transfer"), ("SubCategory", "Savings"), ("Payment", "30"));
 
+        data.DocumentSettings.SubCategoryRequired = true;
+        var noSub = await Enter(client, ("Date", "2026-01-13"), ("Category", "Food"), ("Payment", "1"));
+        Assert.Equal("SubCategory", noSub.Headers.GetValues("X-Row-Invalid-Field").Single());
+
         var rows = Register(data, "Checking");
         Assert.Equal([87.5m, 67.5m, 37.5m], rows.Select(row => row.Balance));
         Assert.Equal("Baker", data.GetPayeeName(rows[0].PayeeID));

@@ -47,6 +47,8 @@ public class RegisterViewTests
         Assert.Contains("87.50", index);
         Assert.Equal(6, Regex.Matches(index, "class=\"form registerFilter\"").Count);
 
+        Assert.Contains($"data-id=\"{first}\"", await client.GetStringAsync("/transactions?skip=2&take=1"));
+
         var page = await client.GetStringAsync("/transactions/infinityload?skip=1&take=1");
         Assert.Contains($"data-id=\"{first}\"", page);
         Assert.DoesNotContain($"data-id=\"{second}\"", page);

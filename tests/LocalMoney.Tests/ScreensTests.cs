@@ -73,6 +73,9 @@ public sealed class ScreensTests : IDisposable
         var entered = _data.GetFilteredAndSortedTransactions(_accountID, TransactionsSort.DateDescending, new RegisterFilter(), 0, 10, out _);
         Assert.Equal(-500m, Assert.Single(entered).Amount);
         Assert.DoesNotContain(key, await _client.GetStringAsync("/payments"));
+        var later = Regex.Matches(await _client.GetStringAsync("/payments"), "name=\"Keys\" value=\"([^\"]*)\"").Last().Groups[1].Value;
+        await Post("/payments/enter", ("Keys", later));
+        Assert.DoesNotContain(later, await _client.GetStringAsync("/payments"));
 
         var id = int.Parse(key.Split(':')[0]);
         Assert.Contains("value=\"Landlord\"", await _client.GetStringAsync($"/payments/edit?id={id}"));
@@ -113,7 +116,7 @@ public sealed class ScreensTests : IDisposable
 
         Assert.Equal("Name", InvalidField(await Post("/categories/save", ("ID", "0"), ("Name", ""))));
         Assert.Contains("Home", await (await Post("/categories/save", ("ID", "0"), ("Name", "Home"))).Content.ReadAsStringAsync());
-        await Post("/categories/save", ("ID", "0"), ("Name", "Car"));
+        await Post("/categories/save", ("ID", "0"), ("Name", "Car"), ("IsRevenue", "true"));
         var home = Find("Home", false);
         var car = Find("Car", false);
         await Post("/categories/save", ("ID", "0"), ("Name", "Rent"), ("IsSub", "true"), ("ParentCategoryID", home.ToString()));
@@ -124,6 +127,7 @@ public sealed class ScreensTests : IDisposable
         Assert.Contains("Car", await _client.GetStringAsync($"/categories/movedialog?id={sub}"));
         Assert.Equal(HttpStatusCode.OK, (await Post("/categories/move", ("ID", sub.ToString()), ("ParentCategoryID", car.ToString()))).StatusCode);
         Assert.Equal(car, _data.GetCategory(sub).ParentCategoryID);
+        Assert.Equal(_data.GetCategory(car).Type, _data.GetCategory(sub).Type);
         Assert.Contains("Garage", await _client.GetStringAsync("/categories"));
 
         AddTransaction("Garage owner", "Car", "Garage");

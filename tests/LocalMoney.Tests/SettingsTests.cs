@@ -30,6 +30,10 @@ public class SettingsTests
         Assert.False(data.DocumentSettings.MainCategoryRequired);
         Assert.Equal(Path.Combine(app.Home, "copies", "Budget-copy.lmoney"), data.DocumentSettings.BackupPath);
 
+        var invalid = await client.PostAsync("/settings/index", Form(("Tab", "general"), ("RecentDocumentLimit", "5"),
+            ("Currencies[0].ID", euro.ToString()), ("Currencies[0].Name", ""), ("Currencies[0].IsoCode", "EUR")));
+        Assert.Contains("data-tab=\"currencies\" aria-selected=\"true\"", await invalid.Content.ReadAsStringAsync());
+
         app.Dialogs.Paths.Enqueue(Path.Combine(app.Home, "copies", "Other"));
         var browsed = await client.PostAsync("/settings/browsebackuppath", Form(("path", "")));
         Assert.Equal(Path.Combine(app.Home, "copies", "Other.lmoney"), (await browsed.Content.ReadFromJsonAsync<OpenResultData<string>>())!.Value);

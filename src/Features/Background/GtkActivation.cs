@@ -30,7 +30,7 @@ public static class GtkActivation
     }
 
     // Acts on the first visible top-level window that is not transient for another one: it is
-    // presented, or, when a startup ID is given, handed that ID instead.
+    // handed the startup ID, when one is given, and presented.
     public static bool Present(string? startupId)
     {
         // The returned list must be freed with g_list_free. The finally block does so on every
@@ -54,9 +54,10 @@ public static class GtkActivation
                 }
                 else
                 {
-                    // With an ID, only the ID is set; gtk_window_present is not called on this
-                    // path.
+                    // A real launcher ID only completes the startup notification on a mapped
+                    // window, so the window is presented as well.
                     gtk_window_set_startup_id(window, startupId);
+                    gtk_window_present(window);
                 }
                 return true;
             }

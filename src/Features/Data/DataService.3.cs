@@ -341,6 +341,7 @@ public partial class DataService : IDataService
         return RegisterEntryValidator.TryValidate(
             settings.RecipientRequired,
             settings.MainCategoryRequired,
+            settings.SubCategoryRequired,
             edit.Date,
             edit.RecipientName,
             categoryKind,
@@ -594,12 +595,15 @@ public partial class DataService : IDataService
 
     public List<Transaction> GetFilteredAndSortedTransactions(int accountID, TransactionsSort sort, RegisterFilter filter)
     {
-        var registerRows = TransactionsDictionary.Values
-            .Where(transaction => transaction.AccountID == accountID
-                                && MatchesRegisterFilter(transaction, filter))
-            .ToList();
+        lock (_dataLock)
+        {
+            var registerRows = TransactionsDictionary.Values
+                .Where(transaction => transaction.AccountID == accountID
+                                    && MatchesRegisterFilter(transaction, filter))
+                .ToList();
 
-        return GetSortedTransactions(registerRows, sort);
+            return GetSortedTransactions(registerRows, sort);
+        }
     }
 
     public List<Transaction> GetSortedTransactions(List<Transaction> fromTransactionList, TransactionsSort sort)

@@ -59,9 +59,12 @@ public partial class DataService : IDataService
             // The password is replaced before saving so the file is written with the new one. If
             // the save fails, the catch restores the old password so that memory keeps matching
             // the file on disk.
-            _documentPassword = FinanceStore.NormalizePassword(password);
-            _financeStore.Save(_financeData, _documentPassword);
-            _isDirty = false;
+            lock (_dataLock)
+            {
+                _documentPassword = FinanceStore.NormalizePassword(password);
+                _financeStore.Save(_financeData, _documentPassword);
+                _isDirty = false;
+            }
             // _wasDirty records that the session changed data even after a save has cleared
             // _isDirty.
             _wasDirty = true;

@@ -707,7 +707,17 @@ public partial class DataService : IDataService
         subName = subName.Trim();
         foreach (var category in CategoriesDictionary.Values)
         {
-            if (category.ParentCategoryID != mainID)
+            // A deeper category counts under the main category it descends from, as the edit
+            // state names it with that main category.
+            var parentID = category.ParentCategoryID;
+            var visited = new HashSet<int>();
+            while (parentID is { } id && id != mainID && visited.Add(id)
+                   && CategoriesDictionary.TryGetValue(id, out var parent) && !IsMainCategory(parent))
+            {
+                parentID = parent.ParentCategoryID;
+            }
+
+            if (parentID != mainID)
             {
                 continue;
             }

@@ -405,6 +405,8 @@ public partial class DataService : IDataService
 
 			category.ParentCategoryID = newParent.ID;
 			category.Level = (newParent.Level ?? 1) + 1;
+			category.CategoryTypeID = newParent.CategoryTypeID;
+			category.Type = newParent.Type;
 		}
 
 		NotifyModified();

@@ -399,10 +399,12 @@ public partial class DataService
             return;
         }
 
-        // The guard caps the loop at 500 steps, and it stops when no next date exists, so a
-        // schedule that never leaves the set cannot spin forever.
+        // The template moves past the latest posted date, so no posted occurrence stays due. The
+        // guard caps the loop at 500 steps, and it stops when no next date exists, so a schedule
+        // that never passes that date cannot spin forever.
         int guard = 0;
-        while (postedDates.Contains(template.Date.Date) && guard++ < 500)
+        DateTime lastPosted = postedDates.Max();
+        while (template.Date.Date <= lastPosted && guard++ < 500)
         {
             if (!Recurrence.TryGetNextDate(
                     template.Date,

@@ -32,6 +32,7 @@ public static class RegisterEntryValidator
     public static bool TryValidate(
         bool recipientRequired,
         bool mainCategoryRequired,
+        bool subCategoryRequired,
         DateTime date,
         string? recipientName,
         string? categoryKind,
@@ -82,6 +83,12 @@ public static class RegisterEntryValidator
         {
             errorKey = "transactions/validation/categoryRequired";
             field = CategoryField;
+            return false;
+        }
+        else if (subCategoryRequired && string.IsNullOrWhiteSpace( subCategoryName ))
+        {
+            errorKey = "transactions/validation/subCategoryRequired";
+            field = SubCategoryField;
             return false;
         }
 

@@ -24,8 +24,8 @@ public class ExceptionHandlingMiddleware
         {
             try
             {
-                // Clear throws once the response has started, which lands in the inner catch so
-                // the status is still set where possible.
+                // Clear throws once the response has started, which lands in the inner catch, where
+                // the status can no longer be set.
                 httpContext.Response.Clear();
                 httpContext.Response.StatusCode = StatusCodes.Status500InternalServerError;
 
@@ -37,7 +37,10 @@ public class ExceptionHandlingMiddleware
             }
             catch
             {
-                httpContext.Response.StatusCode = StatusCodes.Status500InternalServerError;
+                // The exception is still reported, and rethrown so the server aborts the started
+                // response instead of ending it as a success.
+                exceptionhandlerService.HandleException(ex, logger);
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(ex);
             }
         }
     }
@@ -89,11 +92,9 @@ public class ExceptionHandlerService : IExceptionHandlerService
     {
         get
         {
-            // Lazily created without a lock; concurrent first calls may build two instances, each
-            // with its own write lock.
-            _exceptionLogFile ??= new ExceptionLogFile(LogFilesDirectory, "exceptions_yyyymmdd.log");
-
-            return _exceptionLogFile;
+            // Concurrent first calls may build two instances, but all of them get the one that is
+            // stored first, so every writer shares its write lock.
+            return LazyInitializer.EnsureInitialized(ref _exceptionLogFile, () => new ExceptionLogFile(LogFilesDirectory, "exceptions_yyyymmdd.log"));
         }
     }
 

@@ -267,7 +267,7 @@ public static class PathHelper
         {
             FileName = path,
             UseShellExecute = true,
-        });
+        })?.Dispose();
     }
 }
 

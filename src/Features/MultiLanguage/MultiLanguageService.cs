@@ -42,7 +42,8 @@ namespace LorsaLio.LocalMoney.Features.MultiLanguage
             _webHostEnvironment = webHostEnvironment;
 
             // If the translation file fails to load, the error is handled here and
-            // _languageResources stays null. Culture setup still runs.
+            // _languageResources stays null, so GetValue answers from the fallback language.
+            // Culture setup still runs.
             try
             {
                 _languageResources = GetLanguageResourcesFromFile(CurrentLanguageCode);
@@ -63,7 +64,7 @@ namespace LorsaLio.LocalMoney.Features.MultiLanguage
 
         public string GetValue(string key, params string[] arguments)
         {
-            if (_languageResources.KeyValues.TryGetValue(key, out string value))
+            if (_languageResources != null && _languageResources.KeyValues.TryGetValue(key, out string value))
             {
                 if (arguments.Count() > 0)
                 {
@@ -106,7 +107,7 @@ namespace LorsaLio.LocalMoney.Features.MultiLanguage
 
         public HtmlString GetValueHtml(string key, params string[] arguments)
         {
-            return new HtmlString(GetValue(key, arguments));
+            return new HtmlString(System.Text.Encodings.Web.HtmlEncoder.Default.Encode(GetValue(key, arguments)));
         }
 
         public string CurrentLanguageCode

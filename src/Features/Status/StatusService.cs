@@ -13,15 +13,15 @@ namespace LorsaLio.LocalMoney.Features.Status
     {
         private readonly ILogger<StatusService> _logger;
         private readonly IServiceProvider _serviceProvider;
-        private readonly object _waitersLock = new();
-        private readonly object _statusLock = new();
+        private static readonly object _waitersLock = new();
+        private static readonly object _statusLock = new();
 
 
         /// <summary>
         /// Each pending WaitForChangeAsync call holds one entry here. NotifyChanged completes every
         /// entry and then empties the list.
         /// </summary>
-        private List<TaskCompletionSource<bool>> _waiters = new List<TaskCompletionSource<bool>>();
+        private static List<TaskCompletionSource<bool>> _waiters = new List<TaskCompletionSource<bool>>();
 
         private static List<Message> _messages = new List<Message>();
         private static List<Progress> _progresses = new List<Progress>();

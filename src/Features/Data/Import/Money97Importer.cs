@@ -186,10 +186,11 @@ public class Money97Importer : IMoney97Importer
             return null;
         }
 
-        // Values whose runtime type already matches the property are passed through untouched, so
-        // only mismatched cells reach the Convert calls below.
+        // Values whose runtime type already matches the property are passed through, strings only
+        // through the unreadable-text filter, so only mismatched cells reach the Convert calls
+        // below.
         if (type.IsInstanceOfType(value))
-            return value;
+            return value is string text ? JackcessTableReader.NullIfUnreadable(text) : value;
 
         if (type == typeof(int))
             return Convert.ToInt32(value, CultureInfo.InvariantCulture);
@@ -217,29 +218,28 @@ public class Money97Importer : IMoney97Importer
     }
 
     /// <summary>
-    /// Best-effort decoding of text stored as raw bytes: even-length octets are
-    /// tried as Unicode first, otherwise they are read as cp1252.
+    /// Best-effort decoding of text stored as raw bytes: even-length octets holding a null byte
+    /// are tried as Unicode first, otherwise they are read as cp1252.
     /// </summary>
     private static string? DecodeByteString(byte[] bytes)
     {
         if (bytes is null || bytes.Length == 0)
             return null;
 
-        // Accept the UTF-16LE reading only when no embedded null remains
-        // after trimming the trailing ones.
-        if (bytes.Length % 2 == 0)
+        // Accept the UTF-16LE reading only when the bytes hold a null before their trailing ones,
+        // as the high bytes of Latin text do, and no embedded null remains after trimming.
+        if (bytes.Length % 2 == 0 && bytes.AsSpan().TrimEnd((byte)0).IndexOf((byte)0) >= 0)
         {
             // For example, bytes 41 00 42 00 decode to "AB" and are accepted, while an even-length
-            // ANSI string such as 41 42 pairs into one UTF-16 character and is taken as Unicode
-            // too.
+            // ANSI string such as 41 42 holds no null and is read as cp1252.
             var unicode = System.Text.Encoding.Unicode
                 .GetString(bytes).TrimEnd('\0');
             if (unicode.IndexOf('\0') < 0)
                 return unicode;
         }
 
-        // Odd-length input, or an even-length reading that still holds an inner null, falls
-        // through here; the cp1252 encoding must be obtainable through Encoding.GetEncoding.
+        // Odd-length input, even-length input without a null, or an even-length reading that
+        // still holds an inner null, falls through here; the cp1252 encoding must be obtainable through Encoding.GetEncoding.
         var ansi = System.Text.Encoding.GetEncoding(1252)
             .GetString(bytes).TrimEnd('\0');
         return string.IsNullOrWhiteSpace(ansi) ? null : ansi;
