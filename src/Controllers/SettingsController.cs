@@ -204,15 +204,13 @@ public class SettingsController : Controller
         else if (!string.IsNullOrEmpty(errorKey) && errorKey.IndexOf("currencyCode", StringComparison.OrdinalIgnoreCase) >= 0)
         {
             invalidField = "IsoCode";
-            if (form != null)
-                form.Tab = "currencies";
         }
         else if (!string.IsNullOrEmpty(errorKey))
         {
             invalidField = "Name";
-            if (form != null)
-                form.Tab = "currencies";
         }
+        if (invalidField is "IsoCode" or "Name" && form != null)
+            form.Tab = "currencies";
         // form.PopupID is read without a null check, so callers must pass a form; the only callers
         // pass it from Index after it has been defaulted.
         var model = BuildViewModel(form.PopupID, form.Tab, form, errorKey, invalidIndex, invalidField);

@@ -48,17 +48,13 @@ public static class GtkActivation
                     || gtk_window_get_transient_for(window) != nint.Zero)
                     continue;
 
-                if (string.IsNullOrEmpty(startupId))
+                // A real launcher ID only completes the startup notification on a mapped window,
+                // so the window is presented in either case.
+                if (!string.IsNullOrEmpty(startupId))
                 {
-                    gtk_window_present(window);
-                }
-                else
-                {
-                    // A real launcher ID only completes the startup notification on a mapped
-                    // window, so the window is presented as well.
                     gtk_window_set_startup_id(window, startupId);
-                    gtk_window_present(window);
                 }
+                gtk_window_present(window);
                 return true;
             }
             return false;

@@ -239,7 +239,8 @@ public class Money97Importer : IMoney97Importer
         }
 
         // Odd-length input, even-length input without a null, or an even-length reading that
-        // still holds an inner null, falls through here; the cp1252 encoding must be obtainable through Encoding.GetEncoding.
+        // still holds an inner null, falls through here; the cp1252 encoding must be obtainable
+        // through Encoding.GetEncoding.
         var ansi = System.Text.Encoding.GetEncoding(1252)
             .GetString(bytes).TrimEnd('\0');
         return string.IsNullOrWhiteSpace(ansi) ? null : ansi;
