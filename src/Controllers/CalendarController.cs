@@ -31,8 +31,8 @@ public class CalendarController : Controller
         var start = CalendarGrid.Start(shown);
         // 42 cells make six weeks, enough for any month whatever its starting weekday, with
         // leading and trailing days from the next and previous months.
-        var days = new List<DateCalendarDay>(42);
-        for (var i = 0; i < 42; i++)
+        var days = new List<DateCalendarDay>(CalendarGrid.DayCount);
+        for (var i = 0; i < CalendarGrid.DayCount; i++)
         {
             var date = start.AddDays(i);
             days.Add(new DateCalendarDay

@@ -340,11 +340,11 @@ public class ImportRulesController : Controller
         if (!_dataService.HasDocument)
             return null;
         ImportRuleRowViewModel vm;
-        if (id == 0)
+        if (id == ImportRuleRowViewModel.NewId)
         {
             vm = new ImportRuleRowViewModel
             {
-                ID = 0,
+                ID = ImportRuleRowViewModel.NewId,
             };
             vm.SourceKindLabel = SourceKindLabel(vm.SourceKind);
             vm.DestinationKindLabel = DestinationKindLabel(vm.DestinationKind);

@@ -333,8 +333,8 @@ namespace LorsaLio.LocalMoney.Controllers
             var gridStart = CalendarGrid.Start(month);
 
             // 42 cells are six full weeks, enough for any month whatever the first weekday.
-            var days = new List<PaymentsCalendarDay>(42);
-            for (var index = 0; index < 42; index++)
+            var days = new List<PaymentsCalendarDay>(CalendarGrid.DayCount);
+            for (var index = 0; index < CalendarGrid.DayCount; index++)
             {
                 var date = gridStart.AddDays(index);
                 days.Add(new PaymentsCalendarDay

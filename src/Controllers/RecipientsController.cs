@@ -169,9 +169,9 @@ namespace LorsaLio.LocalMoney.Controllers
             }
 
             // ID 0 is the blank row and needs no lookup, but still needs an open document.
-            if (id == 0)
+            if (id == RecipientRowViewModel.NewId)
             {
-                return new RecipientRowViewModel { ID = 0 };
+                return new RecipientRowViewModel { ID = RecipientRowViewModel.NewId };
             }
 
             var payee = _dataService.GetPayee(id);

@@ -30,8 +30,6 @@ namespace LorsaLio.LocalMoney.Controllers
         private readonly ILogger<TransactionsController> _logger;
         private const int _take = 500;
         private const int _maxRestoreTake = 10000;
-        private const int registerNewRowId = 0;
-        private const int registerInsertRowId = -1;
 
         public TransactionsController(
             IDataService dataService,
@@ -391,11 +389,11 @@ namespace LorsaLio.LocalMoney.Controllers
         {
             // Id -1 is the inserted row that is still unsaved, so it offers no edit entry; id 0 is
             // the new-row placeholder and can be edited.
-            var hasAnchor = anchorId.HasValue && anchorId.Value != registerInsertRowId;
+            var hasAnchor = anchorId.HasValue && anchorId.Value != TransactionRegisterRow.InsertId;
             var anchorSavedAndNotNew = false;
             // Only a stored row that belongs to the current account may serve as an anchor for
             // inserting a row; the placeholder and the inserted row are excluded.
-            if (anchorId.HasValue && anchorId.Value != registerNewRowId && anchorId.Value != registerInsertRowId)
+            if (anchorId.HasValue && anchorId.Value != TransactionRegisterRow.NewId && anchorId.Value != TransactionRegisterRow.InsertId)
             {
                 var anchor = GetRegisterRow(anchorId.Value);
                 anchorSavedAndNotNew = anchor != null && !anchor.IsUnsaved;
@@ -405,7 +403,7 @@ namespace LorsaLio.LocalMoney.Controllers
             // CountCombineCandidates. Longer id lists offer no bulk action from the menu.
             var canDelete = !string.IsNullOrEmpty(ids) && ids.Length < 2000;
             // The new-row placeholder is not stored, so there is nothing to delete.
-            if (anchorId == registerNewRowId)
+            if (anchorId == TransactionRegisterRow.NewId)
                 canDelete = false;
             var canMove = TryGetMoveTargets(ids, out _, out _, out _);
             var canCombine = CountCombineCandidates(ids) >= 2;
@@ -433,7 +431,7 @@ namespace LorsaLio.LocalMoney.Controllers
 
             // Only one register row can be in edit at a time. A refusal answers with 409 and names
             // the row that holds the edit.
-            if (!_dataService.TryBeginRegisterEdit(registerInsertRowId))
+            if (!_dataService.TryBeginRegisterEdit(TransactionRegisterRow.InsertId))
                 return RegisterEditConflict();
 
             // The inserted row takes the anchor's date so it sorts next to the anchor.
@@ -460,7 +458,7 @@ namespace LorsaLio.LocalMoney.Controllers
         {
             // Cancelling an inserted row releases the edit lock and returns no markup, because
             // that row was never stored.
-            if (id == registerInsertRowId)
+            if (id == TransactionRegisterRow.InsertId)
             {
                 _dataService.TryEndRegisterEdit(id);
                 return NoContent();
@@ -485,7 +483,7 @@ namespace LorsaLio.LocalMoney.Controllers
             var amountValid = MoneyText.TryParseRegisterAmount(form.Payment, form.Deposit, out var amount);
             var edit = RegisterRowHelper.ToEdit(form, amount, amountEntered, amountValid, _multiLanguageService);
 
-            if (form.ID == registerNewRowId || form.ID == registerInsertRowId)
+            if (form.ID == TransactionRegisterRow.NewId || form.ID == TransactionRegisterRow.InsertId)
             {
                 // On failure, a confirm request takes precedence over a validation error. When
                 // neither is present, the failure is treated as an edit conflict.
@@ -504,7 +502,7 @@ namespace LorsaLio.LocalMoney.Controllers
                 // An inserted row, or a new row that is not the latest in the account, lands
                 // mid-register, so the client reloads around the new id. The refresh is needed
                 // because running balances below the row change.
-                if (form.ID == registerInsertRowId || !_dataService.IsLatestInAccount(created.ID))
+                if (form.ID == TransactionRegisterRow.InsertId || !_dataService.IsLatestInAccount(created.ID))
                     Response.Headers["X-Register-Refresh"] = created.ID.ToString(CultureInfo.InvariantCulture);
 
                 _statusService.NotifyChanged();
@@ -1265,7 +1263,7 @@ namespace LorsaLio.LocalMoney.Controllers
         private TransactionRegisterRow? GetRegisterRow(int id)
         {
             // Id 0 yields an unsaved placeholder row, but only while a document is open.
-            if (id == registerNewRowId)
+            if (id == TransactionRegisterRow.NewId)
             {
                 if (!_dataService.HasDocument)
                     return null;
