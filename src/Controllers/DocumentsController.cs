@@ -140,9 +140,9 @@ public class DocumentsController : Controller
         }
 
         // The name is captured before Close, which presumably clears CurrentPath.
-        string path = Path.GetFileName(_dataService.CurrentPath);
+        string fileName = Path.GetFileName(_dataService.CurrentPath);
         _dataService.Close();
-        _statusService.AddMessage(MessageType.Success, _multiLanguageService.GetValue("documents/closed", path));
+        _statusService.AddMessage(MessageType.Success, _multiLanguageService.GetValue("documents/closed", fileName));
         return DocumentChanged();
     }
 

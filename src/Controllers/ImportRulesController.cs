@@ -406,20 +406,20 @@ public class ImportRulesController : Controller
     {
         var groups = new List<LookupGroupViewModel>();
         LookupGroupViewModel? current = null;
-        foreach (CategoryListRow cell in _dataService.GetCategoryListRows())
+        foreach (CategoryListRow categoryRow in _dataService.GetCategoryListRows())
         {
-            if (cell.IsHeader)
+            if (categoryRow.IsHeader)
             {
                 current = new LookupGroupViewModel
                 {
-                    Caption = _multiLanguageService.GetValue(cell.IsRevenue ? "transactions/categories/revenues" : "transactions/categories/expenditures"),
+                    Caption = _multiLanguageService.GetValue(categoryRow.IsRevenue ? "transactions/categories/revenues" : "transactions/categories/expenditures"),
                     Options = new List<LookupOptionViewModel>(),
                 };
                 groups.Add(current);
             }
             else if (current != null)
             {
-                string name = _dataService.GetCategoryName(cell.ID, true);
+                string name = _dataService.GetCategoryName(categoryRow.ID, true);
                 if (!string.IsNullOrEmpty(name))
                     ((List<LookupOptionViewModel>)current.Options).Add(new LookupOptionViewModel { Text = name });
             }

@@ -515,13 +515,13 @@ namespace LorsaLio.LocalMoney.Controllers
 
             var oldDate = previous.Date.Date;
             var oldAmount = previous.Amount;
-            if (!_dataService.TryUpdateRegisterTransaction(form.ID, edit, out var errorKeyId, out var errorFieldId, out var confirmFieldId))
+            if (!_dataService.TryUpdateRegisterTransaction(form.ID, edit, out var updateErrorKey, out var updateErrorField, out var updateConfirmField))
             {
-                if (confirmFieldId != null)
-                    return RegisterConfirm(confirmFieldId);
+                if (updateConfirmField != null)
+                    return RegisterConfirm(updateConfirmField);
 
-                if (errorKeyId != null)
-                    return RegisterInvalid(errorKeyId, errorFieldId);
+                if (updateErrorKey != null)
+                    return RegisterInvalid(updateErrorKey, updateErrorField);
 
                 return RegisterEditConflict();
             }
