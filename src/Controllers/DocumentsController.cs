@@ -139,7 +139,7 @@ public class DocumentsController : Controller
             return Ok(_statusService.GetStatusViewModel());
         }
 
-        // The name is captured before Close, which presumably clears CurrentPath.
+        // The name is captured before Close, which clears CurrentPath.
         string fileName = Path.GetFileName(_dataService.CurrentPath);
         _dataService.Close();
         _statusService.AddMessage(MessageType.Success, _multiLanguageService.GetValue("documents/closed", fileName));
@@ -210,7 +210,7 @@ public class DocumentsController : Controller
             switch (form.Mode)
             {
                 case DocumentPasswordMode.Create:
-                    // PWD-SRC-02: a new file can be created unencrypted via "Zonder wachtwoord".
+                    // A new file can be created unencrypted via "Zonder wachtwoord".
                     if (button == "skip")
                     {
                         _dataService.CreateNew(form.Path);
@@ -223,7 +223,7 @@ public class DocumentsController : Controller
                     return DocumentChanged();
 
                 case DocumentPasswordMode.Import:
-                    // PWD-SRC-02: an imported file can also be saved unencrypted ("Zonder wachtwoord").
+                    // An imported file can also be saved unencrypted ("Zonder wachtwoord").
                     if (button == "skip")
                     {
                         _dataService.ImportFromMoney97(form.SourcePath, form.Path);
@@ -311,7 +311,7 @@ public class DocumentsController : Controller
 
         if (form.Mode == DocumentPasswordMode.Create || form.Mode == DocumentPasswordMode.Import)
         {
-            // PWD-SRC-02: continuing without a password is allowed (Import only via "Zonder wachtwoord").
+            // Continuing without a password is allowed (Import only via "Zonder wachtwoord").
             if (button == "skip")
             {
                 if (string.IsNullOrWhiteSpace(form.Path))
@@ -392,7 +392,7 @@ public class DocumentsController : Controller
                 return Ok(_statusService.GetStatusViewModel());
             }
 
-            // PWD-OPEN-02: the file is already open in another instance - offer to switch to it.
+            // The file is already open in another instance - offer to switch to it.
             if (_dataService.IsOpenElsewhere(path))
             {
                 return OpenElsewhere(path);
@@ -438,7 +438,7 @@ public class DocumentsController : Controller
         }
     }
 
-    // PWD-OPEN-02: the file is already open in another instance - activate that window and don't open it
+    // The file is already open in another instance - activate that window and don't open it
     // here.
     private IActionResult OpenElsewhere(string path)
     {

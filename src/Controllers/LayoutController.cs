@@ -32,8 +32,8 @@ public class LayoutController : Controller
 
     public IActionResult Index()
     {
-        // Takes the document the app was launched with. The call name suggests a one-time take, so
-        // later page loads would get none.
+        // Takes the document the app was launched with. Only the first call gets it, so later page
+        // loads get none.
         string? launchPath = Program.TakeLaunchDocument();
         return View(new LayoutViewModel
         {

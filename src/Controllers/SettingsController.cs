@@ -61,7 +61,7 @@ public class SettingsController : Controller
         if (form == null)
             form = new SettingsForm();
 
-        // Validated before anything else, because line 171 unwraps the limit with the
+        // Validated before anything else, because the limit is unwrapped below with the
         // null-forgiving operator and needs a value from 1 to 20.
         if (!IsRecentDocumentLimitValid(form.RecentDocumentLimit))
             return SaveResult(form, "settings/validation/recentDocumentLimit", null);

@@ -1,6 +1,6 @@
 // LocalMoney page script (plain JS, no library). Defines window.lorsaLio.localMoney.
-// Shell part first: requests, status handling, popups, forms, action attributes, date fields,
-// settings. Other parts append their own sections at the end and reuse `lorsaLio.localMoney`.
+// The core comes first: requests, status handling, popups, forms, action attributes, date fields,
+// settings. The sections after it (row editors, register, other views) reuse `lorsaLio.localMoney`.
 (function () {
     'use strict';
     var root = window.lorsaLio = window.lorsaLio || {};
