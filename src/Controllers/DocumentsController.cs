@@ -210,7 +210,7 @@ public class DocumentsController : Controller
             switch (form.Mode)
             {
                 case DocumentPasswordMode.Create:
-                    // A new file can be created unencrypted via "Zonder wachtwoord".
+                    // A new file can be created unencrypted with the "skip" button.
                     if (button == "skip")
                     {
                         _dataService.CreateNew(form.Path);
@@ -223,7 +223,7 @@ public class DocumentsController : Controller
                     return DocumentChanged();
 
                 case DocumentPasswordMode.Import:
-                    // An imported file can also be saved unencrypted ("Zonder wachtwoord").
+                    // An imported file can also be saved unencrypted with the "skip" button.
                     if (button == "skip")
                     {
                         _dataService.ImportFromMoney97(form.SourcePath, form.Path);
@@ -311,7 +311,7 @@ public class DocumentsController : Controller
 
         if (form.Mode == DocumentPasswordMode.Create || form.Mode == DocumentPasswordMode.Import)
         {
-            // Continuing without a password is allowed (Import only via "Zonder wachtwoord").
+            // Continuing without a password is allowed with the "skip" button.
             if (button == "skip")
             {
                 if (string.IsNullOrWhiteSpace(form.Path))
