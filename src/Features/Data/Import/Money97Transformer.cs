@@ -68,7 +68,7 @@ internal static class Money97Transformer
         // they stand, so the RemoveAll calls in PruneUnusedCurrencies also change the raw lists.
         FinanceData data = new()
         {
-            SchemaVersion = 13,
+            SchemaVersion = FinanceData.CurrentSchemaVersion,
             Settings = new DocumentSettings(),
             Accounts = raw.Accounts
                 .Where(IsListableAccount)
