@@ -119,7 +119,7 @@ internal static class Money97Transformer
 
         int postedWithNote = data.Transactions.Count(transaction =>
             !string.IsNullOrEmpty(transaction.Purpose));
-        int postedWithFi = data.Transactions.Count(transaction =>
+        int postedWithPayee = data.Transactions.Count(transaction =>
             transaction.PayeeID is not null and not 0);
         int postedWithNumber = data.Transactions.Count(transaction =>
             !string.IsNullOrEmpty(transaction.Number));
@@ -136,7 +136,7 @@ internal static class Money97Transformer
             logger.LogInformation(
                 "Posted transaction text: {WithPurpose} with purpose, {WithPayee} with payee, {WithNumber} with number; {SplitParentCount} splits ({SplitLinesWithPurpose} lines with purpose); {StatementCount} statements ({StatementsWithMemo} with memo), {AppliedMemos} memos applied",
                 postedWithNote,
-                postedWithFi,
+                postedWithPayee,
                 postedWithNumber,
                 splitsParents,
                 splitLinesWithNote,
