@@ -1,5 +1,3 @@
-using System.Collections.Concurrent;
-
 namespace LorsaLio.LocalMoney.Features.Data.Import;
 
 public sealed class BankImportResult

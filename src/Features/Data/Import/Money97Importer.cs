@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Collections.Concurrent;
 using System.Globalization;
 using System.IO;
 using LorsaLio.LocalMoney.Features.Data.Entities;
