@@ -1,7 +1,7 @@
 namespace LorsaLio.LocalMoney.Features.Data.Entities;
 
 /// <summary>
-/// The file name differs from the class name, so search by class name.
+/// An import rule as the document stores it, naming categories, payees and accounts by their IDs.
 /// </summary>
 public class ImportRule
 {
