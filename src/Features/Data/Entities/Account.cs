@@ -12,10 +12,7 @@ public class Account
     public int Status { get; set; }
     public int? AccountType { get; set; }
     public string? Alias { get; set; }
-    /// <summary>
-    /// Declared nullable yet initialised with null!, so callers must still handle a missing name.
-    /// </summary>
-    public string? Name { get; set; } = null!;
+    public string? Name { get; set; }
     public int? RelatedAccountID { get; set; }
     public int? AddressID { get; set; }
     public decimal? LimitAmount { get; set; }
