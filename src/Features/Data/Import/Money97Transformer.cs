@@ -68,7 +68,7 @@ internal static class Money97Transformer
         // they stand, so the RemoveAll calls in PruneUnusedCurrencies also change the raw lists.
         FinanceData data = new()
         {
-            SchemaVersion = 13,
+            SchemaVersion = FinanceData.CurrentSchemaVersion,
             Settings = new DocumentSettings(),
             Accounts = raw.Accounts
                 .Where(IsListableAccount)
@@ -119,7 +119,7 @@ internal static class Money97Transformer
 
         int postedWithNote = data.Transactions.Count(transaction =>
             !string.IsNullOrEmpty(transaction.Purpose));
-        int postedWithFi = data.Transactions.Count(transaction =>
+        int postedWithPayee = data.Transactions.Count(transaction =>
             transaction.PayeeID is not null and not 0);
         int postedWithNumber = data.Transactions.Count(transaction =>
             !string.IsNullOrEmpty(transaction.Number));
@@ -136,7 +136,7 @@ internal static class Money97Transformer
             logger.LogInformation(
                 "Posted transaction text: {WithPurpose} with purpose, {WithPayee} with payee, {WithNumber} with number; {SplitParentCount} splits ({SplitLinesWithPurpose} lines with purpose); {StatementCount} statements ({StatementsWithMemo} with memo), {AppliedMemos} memos applied",
                 postedWithNote,
-                postedWithFi,
+                postedWithPayee,
                 postedWithNumber,
                 splitsParents,
                 splitLinesWithNote,
