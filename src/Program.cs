@@ -28,7 +28,6 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Velopack;
 using Task = System.Threading.Tasks.Task;
-using VelopackHost = global::Velopack.VelopackApp;
 
 namespace LorsaLio.LocalMoney;
 
@@ -100,7 +99,7 @@ public class Program
     {
         // Velopack's hooks MUST run before anything else - before any host or
         // window. On Windows they keep the per-user file registration up to date.
-        var velopack = VelopackHost.Build();
+        var velopack = VelopackApp.Build();
         if (OperatingSystem.IsWindows())
             velopack = AddWindowsHooks(velopack);
 
