@@ -333,10 +333,10 @@ public class Program
     public static string GetFullVersion()
     {
         var assembly = Assembly.GetEntryAssembly();
-        var _name = assembly?.GetName();
+        var name = assembly?.GetName();
 
         // Empty string when there is no entry assembly or no version.
-        return _name?.Version?.ToString() ?? "";
+        return name?.Version?.ToString() ?? "";
     }
 
     /// <summary>
@@ -345,9 +345,9 @@ public class Program
     public static string GetAppTitle()
     {
         var assembly = Assembly.GetEntryAssembly();
-        var _name = assembly?.GetName();
-        var _version = _name?.Version;
-        var versionName = _version == null ? "" : _version.ToString(3);
+        var name = assembly?.GetName();
+        var version = name?.Version;
+        var versionName = version == null ? "" : version.ToString(3);
 
         return "LocalMoney V " + versionName;
     }
