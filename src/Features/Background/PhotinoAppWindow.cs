@@ -259,9 +259,9 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
     {
         // With no open document the title gets null, and Program.GetWindowTitle decides the
         // wording.
-        string didFileName =
+        string documentFileName =
             _dataService is { HasDocument: true } ? Path.GetFileName(_dataService.CurrentPath) : null;
-        string windowTitle = Program.GetWindowTitle(didFileName);
+        string windowTitle = Program.GetWindowTitle(documentFileName);
 
         if (_photinoWindow == null)
         {
@@ -331,9 +331,9 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
             // already stopping.
             _photinoWindow?.Close();
         }
-        catch (Exception tEx)
+        catch (Exception exception)
         {
-            _logger.LogError("{0}: {1}", tEx.GetType().Name, tEx.Message);
+            _logger.LogError("{0}: {1}", exception.GetType().Name, exception.Message);
         }
     }
 
