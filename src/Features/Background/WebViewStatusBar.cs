@@ -397,8 +397,8 @@ internal static class WebViewStatusBar
         var nt = module + ntOffset;
         // Offset 24 is the optional-header magic. 0x020B marks PE32+, which the 64-bit offsets
         // below depend on.
-        var machine = Marshal.ReadInt16(nt, 24);
-        if (machine != 0x020B)
+        var magic = Marshal.ReadInt16(nt, 24);
+        if (magic != 0x020B)
             throw new InvalidOperationException("Photino.Native.dll is not a 64-bit image.");
         // On a PE32+ image, offset 144 from the NT headers is the import-table directory RVA
         // (4-byte signature + 20-byte file header + 120 into the optional header).
