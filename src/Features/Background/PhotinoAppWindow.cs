@@ -364,7 +364,7 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
         // The loopback cookie is sent so the ready-check endpoint accepts the request.
         client.DefaultRequestHeaders.TryAddWithoutValidation(
             "Cookie",
-            "loopback=" + _loopbackSession.CookieValue);
+            LoopbackSession.CookieName + "=" + _loopbackSession.CookieValue);
 
         // Retries every 250 ms, with a 2 s per-request timeout, until a success status or host
         // shutdown.
@@ -911,14 +911,14 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
         if (string.IsNullOrWhiteSpace(defaultPath))
         {
             folder = UserSettingsService.GetUserFolder();
-            fileName = "Accounts.lmoney";
+            fileName = FinanceStore.DefaultFileName;
             return;
         }
 
         if (Directory.Exists(defaultPath))
         {
             folder = defaultPath;
-            fileName = "Accounts.lmoney";
+            fileName = FinanceStore.DefaultFileName;
             return;
         }
 
@@ -932,7 +932,7 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
 
         if (string.IsNullOrEmpty(fileName))
         {
-            fileName = "Accounts.lmoney";
+            fileName = FinanceStore.DefaultFileName;
         }
     }
 

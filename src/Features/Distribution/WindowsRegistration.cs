@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Runtime.Versioning;
+using LorsaLio.LocalMoney.Features.Data;
 using Microsoft.Win32;
 
 namespace LorsaLio.LocalMoney.Features.Distribution;
@@ -43,7 +44,7 @@ public static class WindowsRegistration
                 command.SetValue("", '"' + exePath + "\" \"%1\"");
         }
 
-        using (var extension = Registry.CurrentUser.CreateSubKey(Classes + ".lmoney")!)
+        using (var extension = Registry.CurrentUser.CreateSubKey(Classes + FinanceStore.FileExtension)!)
         {
             extension.SetValue("", ProgId);
             using var openWith = extension.CreateSubKey("OpenWithProgids")!;
@@ -58,7 +59,7 @@ public static class WindowsRegistration
             capabilities.SetValue("ApplicationDescription", "Local bookkeeping");
             capabilities.SetValue("ApplicationIcon", icon);
             using var fileAssociations = capabilities.CreateSubKey("FileAssociations")!;
-            fileAssociations.SetValue(".lmoney", ProgId);
+            fileAssociations.SetValue(FinanceStore.FileExtension, ProgId);
         }
 
         using var registeredApplications =
@@ -82,11 +83,11 @@ public static class WindowsRegistration
         bool ownsExtension;
         // The .lmoney key is deleted only if its default still names this ProgId, so an
         // association another program took over is left alone.
-        using (var extension = Registry.CurrentUser.OpenSubKey(Classes + ".lmoney"))
+        using (var extension = Registry.CurrentUser.OpenSubKey(Classes + FinanceStore.FileExtension))
             ownsExtension = string.Equals(extension?.GetValue("") as string, ProgId,
                 StringComparison.Ordinal);
         if (ownsExtension)
-            Registry.CurrentUser.DeleteSubKeyTree(Classes + ".lmoney", throwOnMissingSubKey: false);
+            Registry.CurrentUser.DeleteSubKeyTree(Classes + FinanceStore.FileExtension, throwOnMissingSubKey: false);
 
         NotifyShell();
     }
