@@ -456,7 +456,7 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
             {
                 string gtkResult = null;
                 _photinoWindow.Invoke(() =>
-                    gtkResult = GtkSaveFileDialog.ShowOpen(title, folder, filters));
+                    gtkResult = GtkFileDialog.ShowOpen(title, folder, filters));
                 return gtkResult;
             }
 
@@ -486,7 +486,7 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
             {
                 string gtkResult = null;
                 _photinoWindow.Invoke(() =>
-                    gtkResult = GtkSaveFileDialog.Show(title, folder, fileName, filters));
+                    gtkResult = GtkFileDialog.Show(title, folder, fileName, filters));
                 return gtkResult;
             }
 

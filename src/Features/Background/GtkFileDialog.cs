@@ -5,7 +5,7 @@ namespace LorsaLio.LocalMoney.Features.Background;
 // Native GTK 3 file choosers for opening and saving files.
 //
 // gtk_dialog_run blocks until the dialog is answered.
-static class GtkSaveFileDialog
+static class GtkFileDialog
 {
     /// <summary>
     /// These values must match GTK's GtkFileChooserAction and GtkResponseType.
