@@ -308,6 +308,6 @@ internal static class Win32BackupPrompt
         }
 
         // This passes the choice's enum value out as the return value of DialogBoxIndirectParamW.
-        EndDialog(hDlg, (nint)(int)choice);
+        EndDialog(hDlg, (nint)choice);
     }
 }
