@@ -166,7 +166,7 @@ namespace LorsaLio.LocalMoney.Features.Status
             var dataService = _serviceProvider.GetService<IDataService>();
             try
             {
-                var viewModel = new StatusViewModel()
+                return new StatusViewModel()
                 {
                     Status = GetStatusViewModel_Status(),
                     HasDocument = dataService?.HasDocument ?? false,
@@ -175,7 +175,6 @@ namespace LorsaLio.LocalMoney.Features.Status
                     TransactionCount = GetSelectedAccountTransactionCount(dataService, userSettingsService),
                     PlayCashierSound = userSettingsService?.UserSettings?.PlayCashierSound ?? true
                 };
-                return viewModel;
             }
             catch (Exception ex)
             {
