@@ -28,7 +28,6 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Velopack;
 using Task = System.Threading.Tasks.Task;
-using VelopackHost = global::Velopack.VelopackApp;
 
 namespace LorsaLio.LocalMoney;
 
@@ -100,7 +99,7 @@ public class Program
     {
         // Velopack's hooks MUST run before anything else - before any host or
         // window. On Windows they keep the per-user file registration up to date.
-        var velopack = VelopackHost.Build();
+        var velopack = VelopackApp.Build();
         if (OperatingSystem.IsWindows())
             velopack = AddWindowsHooks(velopack);
 
@@ -334,10 +333,10 @@ public class Program
     public static string GetFullVersion()
     {
         var assembly = Assembly.GetEntryAssembly();
-        var _name = assembly?.GetName();
+        var name = assembly?.GetName();
 
         // Empty string when there is no entry assembly or no version.
-        return _name?.Version?.ToString() ?? "";
+        return name?.Version?.ToString() ?? "";
     }
 
     /// <summary>
@@ -346,9 +345,9 @@ public class Program
     public static string GetAppTitle()
     {
         var assembly = Assembly.GetEntryAssembly();
-        var _name = assembly?.GetName();
-        var _version = _name?.Version;
-        var versionName = _version == null ? "" : _version.ToString(3);
+        var name = assembly?.GetName();
+        var version = name?.Version;
+        var versionName = version == null ? "" : version.ToString(3);
 
         return "LocalMoney V " + versionName;
     }

@@ -259,9 +259,9 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
     {
         // With no open document the title gets null, and Program.GetWindowTitle decides the
         // wording.
-        string didFileName =
+        string documentFileName =
             _dataService is { HasDocument: true } ? Path.GetFileName(_dataService.CurrentPath) : null;
-        string windowTitle = Program.GetWindowTitle(didFileName);
+        string windowTitle = Program.GetWindowTitle(documentFileName);
 
         if (_photinoWindow == null)
         {
@@ -331,9 +331,9 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
             // already stopping.
             _photinoWindow?.Close();
         }
-        catch (Exception tEx)
+        catch (Exception exception)
         {
-            _logger.LogError("{0}: {1}", tEx.GetType().Name, tEx.Message);
+            _logger.LogError("{0}: {1}", exception.GetType().Name, exception.Message);
         }
     }
 
@@ -364,7 +364,7 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
         // The loopback cookie is sent so the ready-check endpoint accepts the request.
         client.DefaultRequestHeaders.TryAddWithoutValidation(
             "Cookie",
-            "loopback=" + _loopbackSession.CookieValue);
+            LoopbackSession.CookieName + "=" + _loopbackSession.CookieValue);
 
         // Retries every 250 ms, with a 2 s per-request timeout, until a success status or host
         // shutdown.
@@ -456,7 +456,7 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
             {
                 string gtkResult = null;
                 _photinoWindow.Invoke(() =>
-                    gtkResult = GtkSaveFileDialog.ShowOpen(title, folder, filters));
+                    gtkResult = GtkFileDialog.ShowOpen(title, folder, filters));
                 return gtkResult;
             }
 
@@ -486,7 +486,7 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
             {
                 string gtkResult = null;
                 _photinoWindow.Invoke(() =>
-                    gtkResult = GtkSaveFileDialog.Show(title, folder, fileName, filters));
+                    gtkResult = GtkFileDialog.Show(title, folder, fileName, filters));
                 return gtkResult;
             }
 
@@ -911,14 +911,14 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
         if (string.IsNullOrWhiteSpace(defaultPath))
         {
             folder = UserSettingsService.GetUserFolder();
-            fileName = "Accounts.lmoney";
+            fileName = FinanceStore.DefaultFileName;
             return;
         }
 
         if (Directory.Exists(defaultPath))
         {
             folder = defaultPath;
-            fileName = "Accounts.lmoney";
+            fileName = FinanceStore.DefaultFileName;
             return;
         }
 
@@ -932,7 +932,7 @@ public class PhotinoAppWindow : INativeDialogService, IAppWindow, IUpdatePrompt
 
         if (string.IsNullOrEmpty(fileName))
         {
-            fileName = "Accounts.lmoney";
+            fileName = FinanceStore.DefaultFileName;
         }
     }
 
