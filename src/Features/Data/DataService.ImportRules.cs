@@ -1,15 +1,6 @@
-using LorsaLio.LocalMoney.Features.Data;
 using LorsaLio.LocalMoney.Features.Data.Entities;
 using LorsaLio.LocalMoney.Features.Data.Import;
-using ICSharpCode.SharpZipLib.Zip;
-using JackcessDotNet;
-using Markdig;
-using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Hosting;
-using System.IO.Compression;
-using System.Linq;
-using System.Reflection;
 
 namespace LorsaLio.LocalMoney.Features.Data
 {
