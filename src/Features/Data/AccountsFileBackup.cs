@@ -14,9 +14,9 @@ public static class AccountsFileBackup
         var fileName = Path.GetFileName(accountsPath);
         // A path with no file name falls back to Accounts.lmoney, and one with no extension to
         // .lmoney.
-        if (string.IsNullOrEmpty(fileName)) fileName = "Accounts.lmoney";
+        if (string.IsNullOrEmpty(fileName)) fileName = FinanceStore.DefaultFileName;
         var extension = Path.GetExtension(fileName);
-        if (string.IsNullOrEmpty(extension)) extension = ".lmoney";
+        if (string.IsNullOrEmpty(extension)) extension = FinanceStore.FileExtension;
         // For example C:\Data\Home.lmoney proposes C:\Data\Backups\Home-backup.lmoney.
         fileName = Path.GetFileNameWithoutExtension(fileName) + "-backup" + extension;
         if (string.IsNullOrEmpty(directory))

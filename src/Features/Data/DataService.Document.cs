@@ -24,9 +24,9 @@ public partial class DataService : IDataService
     {
         // The version only moves forward, so a file already at version 13 or newer is left
         // unchanged.
-        if (financeData.SchemaVersion >= 13)
+        if (financeData.SchemaVersion >= FinanceData.CurrentSchemaVersion)
             return;
-        financeData.SchemaVersion = 13;
+        financeData.SchemaVersion = FinanceData.CurrentSchemaVersion;
     }
 
     private void OpenLastDocument()

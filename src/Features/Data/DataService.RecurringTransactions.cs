@@ -404,7 +404,7 @@ public partial class DataService
         // that never passes that date cannot spin forever.
         int guard = 0;
         DateTime lastPosted = postedDates.Max();
-        while (template.Date.Date <= lastPosted && guard++ < 500)
+        while (template.Date.Date <= lastPosted && guard++ < Recurrence.MaxOccurrencesPerSeries)
         {
             if (!Recurrence.TryGetNextDate(
                     template.Date,

@@ -775,7 +775,7 @@ public partial class DataService : IDataService
         path = FinanceStore.EnsureFileExtension(Path.GetFullPath(path));
         var financeData = new FinanceData
         {
-            SchemaVersion = 13,
+            SchemaVersion = FinanceData.CurrentSchemaVersion,
             Settings = new DocumentSettings()
         };
         financeData.EnsureLists();
