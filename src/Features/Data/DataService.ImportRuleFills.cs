@@ -40,7 +40,7 @@ public partial class DataService
 
         // The transfer is carried as kind "transfer" with the formatted account name in the
         // subcategory slot.
-        fields.CategoryKind = "transfer";
+        fields.CategoryKind = RegisterCategoryKind.Transfer;
         fields.SubCategoryName = transferTitle;
         return true;
     }
@@ -48,7 +48,7 @@ public partial class DataService
     private bool TryFillImportRuleCategoryUnlocked(ImportRule rule, ImportRuleFields fields)
     {
         // A transfer already filled by the rule blocks any category fill, so the two never mix.
-        if (!fields.AllowCategory || fields.CategoryKind == "transfer")
+        if (!fields.AllowCategory || fields.CategoryKind == RegisterCategoryKind.Transfer)
         {
             return false;
         }

@@ -628,7 +628,7 @@ namespace LorsaLio.LocalMoney.Features.Data
 
             // With no category column, or when the category is a transfer, a recipient alone is
             // enough.
-            if (!fields.AllowCategory || fields.CategoryKind == "transfer")
+            if (!fields.AllowCategory || fields.CategoryKind == RegisterCategoryKind.Transfer)
             {
                 return true;
             }

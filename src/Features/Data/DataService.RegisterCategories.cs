@@ -88,14 +88,14 @@ public partial class DataService : IDataService
 
         if (IsTransfer(transaction))
         {
-            editState.Kind = "transfer";
+            editState.Kind = RegisterCategoryKind.Transfer;
             editState.SubCategoryName = FormatAccountNameUnlocked(transaction.LinkedAccountID);
             return editState;
         }
 
         if (IsSplit(transaction))
         {
-            editState.Kind = "split";
+            editState.Kind = RegisterCategoryKind.Split;
             editState.Splits = transaction.Splits
                 .OrderBy(split => split.Index)
                 .ThenBy(split => split.ID)
@@ -105,7 +105,7 @@ public partial class DataService : IDataService
         }
 
         SplitCategoryPartsUnlocked(transaction.CategoryID, out var categoryName, out var subCategoryName);
-        editState.Kind = "category";
+        editState.Kind = RegisterCategoryKind.Category;
         editState.CategoryName = categoryName;
         editState.SubCategoryName = subCategoryName;
         return editState;
@@ -198,7 +198,7 @@ public partial class DataService : IDataService
         var kind = RegisterCategoryKind.Normalize(edit.CategoryKind);
         prepared = new PreparedCategoryKind { Kind = kind };
 
-        if (kind == "transfer")
+        if (kind == RegisterCategoryKind.Transfer)
         {
             prepared.LinkedAccountID = FindTransferAccountIdByName(edit.SubCategoryName, transaction.AccountID);
             if (!prepared.LinkedAccountID.HasValue)
@@ -211,7 +211,7 @@ public partial class DataService : IDataService
             return true;
         }
 
-        if (kind == "split")
+        if (kind == RegisterCategoryKind.Split)
         {
             if (!TryBuildSplitsUnlocked(edit.Splits, edit.Amount, transaction.AccountID, out var splits, out errorKey, out field))
             {
@@ -272,7 +272,7 @@ public partial class DataService : IDataService
     {
         // Splits are dropped and the category zeroed before the counterpart is written, so a
         // transfer never also carries a category.
-        if (prepared.Kind == "transfer")
+        if (prepared.Kind == RegisterCategoryKind.Transfer)
         {
             transaction.Splits = null;
             transaction.CategoryID = 0;
@@ -281,7 +281,7 @@ public partial class DataService : IDataService
             return;
         }
 
-        if (prepared.Kind == "split")
+        if (prepared.Kind == RegisterCategoryKind.Split)
         {
             // Leaving a transfer removes its counterpart row before the new category kind is
             // applied.

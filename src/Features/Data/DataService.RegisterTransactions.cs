@@ -833,7 +833,7 @@ namespace LorsaLio.LocalMoney.Features.Data
                     Amount = transaction.Amount,
                     AmountSpecified = true,
                     AmountValid = true,
-                    CategoryKind = "split",
+                    CategoryKind = RegisterCategoryKind.Split,
                     Splits = splits
                 };
 
