@@ -77,7 +77,7 @@ public partial class DataService : IDataService
 
         // An edit in progress on a removed row, including a partner the caller never named, is
         // cancelled so that no edit refers to a missing ID.
-        if (_registerEditTransactionId is { } listedId && toRemove.Contains(listedId))
+        if (_registerEditTransactionId is { } editId && toRemove.Contains(editId))
             _registerEditTransactionId = null;
 
         return deleted;
@@ -161,12 +161,12 @@ public partial class DataService : IDataService
                 transaction.AccountID = accountID;
                 // The partner stays where it is, but its LinkedAccountID must now name the
                 // destination so the transfer still points at the account holding the other half.
-                if (transaction.TransferTransactionID is { } sameAccountTransferId
-                    && sameAccountTransferId != 0
-                    && sameAccountTransferId != transaction.ID
-                    && TransactionsDictionary.TryGetValue(sameAccountTransferId, out var sameAccountPartner))
+                if (transaction.TransferTransactionID is { } transferId
+                    && transferId != 0
+                    && transferId != transaction.ID
+                    && TransactionsDictionary.TryGetValue(transferId, out var partner))
                 {
-                    sameAccountPartner.LinkedAccountID = accountID;
+                    partner.LinkedAccountID = accountID;
                 }
 
                 movedIds.Add(transaction.ID);

@@ -58,29 +58,29 @@ public static class MoneyText
         if (lastComma < 0 && lastPeriod < 0)
             return text;
 
-        char thousandsSeparator;
+        char lastSeparator;
         bool lastSeparatorIsDecimal;
         if (lastComma >= 0 && lastPeriod >= 0)
         {
             // With both symbols present, the later one is the decimal: "1.234,56" and "1,234.56"
             // both give "1234.56".
-            thousandsSeparator = lastComma > lastPeriod ? ',' : '.';
+            lastSeparator = lastComma > lastPeriod ? ',' : '.';
             lastSeparatorIsDecimal = true;
         }
         else
         {
-            thousandsSeparator = lastComma >= 0 ? ',' : '.';
-            var groupCount = text.Split( thousandsSeparator ).Length - 1;
-            var finalGroupLength = text.Length - text.LastIndexOf( thousandsSeparator ) - 1;
+            lastSeparator = lastComma >= 0 ? ',' : '.';
+            var groupCount = text.Split( lastSeparator ).Length - 1;
+            var finalGroupLength = text.Length - text.LastIndexOf( lastSeparator ) - 1;
             // With one symbol kind present, a single occurrence matching the culture is decimal;
             // otherwise a lone one is decimal only if not followed by exactly three digits ("1,5"
             // is 1.5, but "1,500" is 1500 in a period-decimal culture).
-            lastSeparatorIsDecimal = thousandsSeparator == decimalSeparator
+            lastSeparatorIsDecimal = lastSeparator == decimalSeparator
                 ? groupCount == 1
                 : groupCount == 1 && finalGroupLength != 3;
         }
 
-        var finalSeparatorPosition = text.LastIndexOf( thousandsSeparator );
+        var finalSeparatorPosition = text.LastIndexOf( lastSeparator );
         var builder = new StringBuilder( text.Length );
         for (var index = 0; index < text.Length; index++)
         {

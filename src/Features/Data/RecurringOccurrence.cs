@@ -1,6 +1,6 @@
 namespace LorsaLio.LocalMoney.Features.Data;
 
-/// <summary>A scheduled instance expanded from a <see cref="RecurringTransaction"/>.</summary>
+/// <summary>A scheduled instance expanded from one of <see cref="FinanceData.RecurringTransactions"/>.</summary>
 public class RecurringOccurrence
 {
     public int RecurringTransactionID { get; set; }
