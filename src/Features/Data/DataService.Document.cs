@@ -450,8 +450,7 @@ public partial class DataService : IDataService
     [return: NotNullIfNotNull(nameof(value))]
     private static string? NormalizeIsoCode(string? value)
     {
-        var s = NullIfEmpty(value);
-        return s?.Trim().ToUpperInvariant();
+        return NullIfEmpty(value)?.Trim().ToUpperInvariant();
     }
 
     private int NextCurrencyId() => NextIdFrom(CurrenciesDictionary.Keys, _financeData?.Currencies, currency => currency.ID);
