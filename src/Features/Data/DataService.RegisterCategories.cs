@@ -903,7 +903,7 @@ public partial class DataService : IDataService
         return false;
     }
 
-    private bool MatchesRegisterFilter(Entities.Transaction transaction, RegisterFilter filter)
+    private bool MatchesRegisterFilter(Transaction transaction, RegisterFilter filter)
     {
         // An absent or empty filter lets every row through.
         if (filter is null || !filter.HasAny)
@@ -919,7 +919,7 @@ public partial class DataService : IDataService
                MatchesDeposit(transaction, filter.Deposit);
     }
 
-    private static bool MatchesDate(Entities.Transaction transaction, RegisterColumnFilter filter)
+    private static bool MatchesDate(Transaction transaction, RegisterColumnFilter filter)
     {
         if (filter is null || !filter.IsActive)
         {
@@ -947,7 +947,7 @@ public partial class DataService : IDataService
         return true;
     }
 
-    private bool MatchesRecipient(Entities.Transaction transaction, RegisterColumnFilter filter)
+    private bool MatchesRecipient(Transaction transaction, RegisterColumnFilter filter)
     {
         // A blank recipient filter matches every row.
         if (filter is null || string.IsNullOrWhiteSpace(filter.Text))
